@@ -1,0 +1,7 @@
+namespace Scroller;
+
+public class FireDropper
+{
+    public float X;
+    public float Timer;
+}

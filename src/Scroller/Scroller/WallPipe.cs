@@ -1,0 +1,8 @@
+namespace Scroller;
+
+public class WallPipe
+{
+    public float Y;
+    public int Dir;
+    public float Timer;
+}
