@@ -41,7 +41,7 @@ public partial class Game1 : Game
         var surfaces = new List<Collision.Surface>();
         for (int i = 0, n = _platforms.Count; i < n; i++)
             surfaces.Add(Collision.Surface.Ledge(_platforms[i]));
-        int under = Collision.Support(_player, surfaces, allowGround: true);
+        int under = Collision.Support(_player, surfaces, grounded: true, 20f);
         return under < 0;
     }
 
@@ -266,7 +266,7 @@ public partial class Game1 : Game
         if (_bossColumn is RectF bc && _bossColumnDrop >= 1f) yield return bc;
         if (use != Solid.MoveY)
             foreach (RectF p in _doorWallsX) yield return p;
-        if (use != Solid.All)
+        if (use != Solid.MoveX)
             foreach (RectF p in _doorFloorsY) yield return p;
     }
 
@@ -426,7 +426,7 @@ public partial class Game1 : Game
             heroSurfaces.Add(Collision.Surface.Land(lm));
             riders.Add(lm);
         }
-        int rideIdx = Collision.Support(_player, heroSurfaces, grounded);
+        int rideIdx = Collision.Support(_player, heroSurfaces, grounded, 20f);
         object? riding = rideIdx >= 0 ? riders[rideIdx] : null;
         foreach (Enemy e in _enemies)
         {
@@ -434,7 +434,7 @@ public partial class Game1 : Game
             if (e.Route != null) continue;
             if (e.State == EnemyState.Falling) continue; // a launch leaves the belt
             if (e.Kind != EnemyKind.Flicker && e.Kind != EnemyKind.Crawler && e.Kind != EnemyKind.Popper) continue;
-            int under = Collision.Support(e.Rect, heroSurfaces, allowGround: true);
+            int under = Collision.Support(e.Rect, heroSurfaces, grounded: true, 20f);
             if (under >= 0) e.RideMover = riders[under];
         }
         foreach (PlatMover m in _platMovers)
@@ -501,7 +501,7 @@ public partial class Game1 : Game
     void PushHeroOffMover(Collision.Surface mover, float step)
     {
         float startX = _player.X;
-        Collision.MoverPush(ref _player, mover, step);
+        Collision.MoverPush(ref _player, mover, step, 20f);
         if (_player.X == startX) return;
         float target = _player.X;
         var prev = _player;

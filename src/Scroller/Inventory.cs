@@ -41,6 +41,17 @@ public class Inventory
     public Inventory(int capacity = int.MaxValue, bool positional = false)
     { Capacity = capacity; Positional = positional; }
 
+    /// <summary>
+    /// Starting cash for a FRESH run — derived, NOT hard-gated (a hard floor birthed the 150-Hg dead stick
+    /// into the debtor tavern). <paramref name="runsCompleted"/> = BonusProgress's 3-flag fold (Mamba down /
+    /// tank open / reactor open ⇒ 0..3): 1200 − 300·n. ⇒ NEW: 1200 (≈half a truss ≈ one reactor upgrade)
+    /// · after First Steps: 900 (a coasting shuttle — Managed/Gun/Spaced-out) · after many: 600 (mine ~3
+    /// ticks, can't carry one back — the small wall: mine more / fight more / shuttle). So "many runs"
+    /// can exit the small wall but can't dodge the mercury loop into it.
+    /// HYGIENE: migrates when the starter ROSTER changes; a first-death fresh run is the planned telling test.
+    /// </summary>
+    public static int StartingCashFor(int runsCompleted) => System.Math.Max(0, 1200 - 300 * runsCompleted);
+
     private readonly List<Slot> _slots = new List<Slot>();
     public IReadOnlyList<Slot> Slots => _slots;
     public int UsedSlots => _slots.Count;

@@ -57,7 +57,7 @@ public class MerchantScene
     private string _auctionQuery = "";
     // Screen rects where a click does not close the auction board: the search box and the board's panels.
     private readonly List<Rectangle> _auctionNoCloseRects = new List<Rectangle>();
-    private readonly Inventory _merchantStock = new Inventory(int.MaxValue, asVolume: false);
+    private readonly Inventory _merchantStock = new Inventory(int.MaxValue, positional: false);
     private int _craftSel = -1;
 
     private readonly List<(Rectangle Zone, System.Action Act)> _hot = new();

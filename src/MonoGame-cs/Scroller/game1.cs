@@ -11,7 +11,7 @@ public partial class Game1 : Game
 {
     private void DrawScene()
     {
-        if (_scene == Scene.SpaceCombat)
+        if (_scene == Scene.Cockpit)
         {
             GraphicsDevice.Clear(Color.Black);
             _cockpit.Draw(_spriteBatch);

@@ -9,7 +9,6 @@ public partial class Game1 : Game
     private enum PlanetPhase { Descending, Blinking, Active, Boarding, Liftoff, Dying }
     private enum SpiderStage { None, SnakeFight, AwaitPickup, Emerging, DarkFight, Done }
     private enum BossKind { Skitter, Popper, Slime }
-    private enum Solid { MoveX, MoveY, Point }
 
     // Game-color palette.
     private static readonly Color BarrelColor = new(255, 90, 60);
