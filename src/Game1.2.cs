@@ -231,6 +231,7 @@ namespace Scroller
         private const float PipeBore = 26f;
         private const float PipeYTop = 170f;
         private const float PipeYBottomGap = 220f;
+        private const float BubbleScale = 2f * PipeH;   // least height between two pipes placed at random
         private const float ScorcherClearance = 170f;
         private const float DropperGirth = 42f;
         private const float DropperDrop = 46f;

@@ -433,7 +433,7 @@ public partial class Game1 : Game
             e.RideMover = null;
             if (e.Route != null) continue;
             if (e.State == EnemyState.Falling) continue; // a launch leaves the belt
-            if (e.Kind != EnemyKind.Flicker && e.Kind != EnemyKind.Crawler && e.Kind != EnemyKind.Popper) continue;
+            if (e.Kind != EnemyKind.Flicker && e.Kind != EnemyKind.Lurker && e.Kind != EnemyKind.Popper) continue;
             int under = Collision.Support(e.Rect, heroSurfaces, grounded: true, 20f);
             if (under >= 0) e.RideMover = riders[under];
         }

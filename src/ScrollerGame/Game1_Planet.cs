@@ -439,7 +439,7 @@ public partial class Game1
             if (e.Route != null) { UpdateInTube(e, dt); continue; } // tube transit
 
             if (e.TubeCooldown > 0f) e.TubeCooldown -= dt;
-            else if ((e.Kind == EnemyKind.Monster || e.Kind == EnemyKind.Skitter) && TryEnterTube(e))
+            else if ((e.Kind == EnemyKind.Lurker || e.Kind == EnemyKind.Skitter) && TryEnterTube(e))
                 continue;
 
             if (e.Kind == EnemyKind.Boss) { UpdateBoss(e, dt); continue; }
@@ -546,6 +546,7 @@ public partial class Game1
         // Landed blobs leave play.
         foreach (var w in _landedBlobs)
         {
+            if (w.BossAdd) _boss?.OnAddKilled();
             _enemies.Remove(w);
             _blobDrippers.Remove(w);
         }
@@ -635,7 +636,7 @@ public partial class Game1
 
         if (_boss != null && _boss.ConsumePendingWave())
         {
-            ThrowWave(_bossBody, _bossKind == BossKind.Popper ? EnemyKind.Candle : EnemyKind.Blob);
+            ThrowWave(_bossBody, _bossKind == BossKind.Popper ? EnemyKind.Popper : EnemyKind.Blob);
             if (_boss.IsDead) RemoveBossBody();
         }
 

@@ -142,7 +142,7 @@ public partial class Game1 : Game
         // iris doors on every unplaced portal edge, at their current opening
         if (_room != null)
             foreach (var pd in _room.Portals)
-                if (pd.Edge != PortalEdge.Off && !pd.IsPlaced)
+                if (pd.Edge != PortalEdge.None && !pd.IsPlaced)
                 {
                     float lo = _doorOpen.TryGetValue(pd, out var o) ? o : 0f;
                     DrawIrisDoor(pd, lo);
