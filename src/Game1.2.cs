@@ -432,6 +432,7 @@ namespace Scroller
 
         protected override void Initialize()
         {
+            base.Initialize();   // LoadContent makes the pilot, the sprites and the decor a --planet start needs
             bool devShmup = false;
             bool devMerchant = false;
             string devShmupPlanet = null;
@@ -455,7 +456,6 @@ namespace Scroller
                     _health = MaxHealth;
                 }
             }
-            base.Initialize();
             if (devMerchant)
             {
                 _merchant.Enter();
