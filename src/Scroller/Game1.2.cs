@@ -99,6 +99,7 @@ namespace Scroller
                     }
                 }
                 catch { }
+                _cockpit = new CockpitScene(GraphicsDevice, _pixel, _pilot);   // the flight resumes from the server's ship.sav
             }
             else
             {
