@@ -82,3 +82,60 @@ public class EnemyTests
         Assert.Equal(Good.GunRapidFire, BossPrize.RollDrop(prizes, pages, null, 0, 0, 0.9, 0.1));
     }
 }
+
+public class BossFightTests
+{
+    public BossFightTests() => Saves.Clear("player.sav");
+
+    private static GameDriver InRoom(int room)
+    {
+        var g = new GameDriver();
+        g.Call("GeneratePlanetSurface", new PlanetProfile("BEACON", Biome.Lush));
+        g.Set("_scene", "Planet");
+        g.Call("ActivateRoom", g.Get<PlanetMap>("_map").Rooms[room], null);
+        g.Set("_player", new RectF(420, 344, 32, 96));   // past the arena trigger
+        return g;
+    }
+
+    private static System.Collections.Generic.List<Enemy> Adds(GameDriver g) =>
+        g.Get<System.Collections.Generic.List<Enemy>>("_enemies").FindAll(e => e.BossAdd);
+
+    [Fact]
+    public void TheSkitterBossIsWonThroughItsWavesOfOozersAndLeavesItsPrize()
+    {
+        using var g = InRoom(3);
+        var boss = g.Get<BossEncounter>("_boss");
+        for (int phase = 0; phase < BossEncounter.Phases; phase++)
+        {
+            g.Set("_health", 28);
+            for (int i = 0; i < BossEncounter.HitsPerPhase; i++) boss.Hit();
+            g.Frames(1);
+            if (phase == BossEncounter.Phases - 1) break;
+            Assert.True(boss.IsImmune);
+            Assert.All(Adds(g), a => Assert.Equal(EnemyKind.Blob, a.Kind));
+            g.Frames(120);                                  // the oozers land and leave play
+            Assert.Empty(Adds(g));
+            Assert.False(boss.IsImmune);
+        }
+        Assert.True(boss.IsDead);
+        Assert.Null(g.Get<Enemy>("_bossBody"));
+        Assert.Contains(g.Get<System.Collections.Generic.List<GroundItem>>("_groundItems"), i => i.Prize);
+        Assert.Contains(3, g.Get<System.Collections.Generic.HashSet<int>>("_bossRoomsCleared"));
+        Assert.True(g.Get<bool>("_bossDefeated"));
+    }
+
+    [Fact]
+    public void ThePopperBossThrowsPoppersThatMustBeShotDown()
+    {
+        using var g = InRoom(6);
+        var boss = g.Get<BossEncounter>("_boss");
+        for (int i = 0; i < BossEncounter.HitsPerPhase; i++) boss.Hit();
+        g.Frames(1);
+        var adds = Adds(g);
+        Assert.Equal(BossEncounter.WaveSize, adds.Count);
+        Assert.All(adds, a => Assert.True(a.Kind == EnemyKind.Popper && a.Launched));
+        foreach (var a in adds)
+            g.Call("KillEnemy", g.Get<System.Collections.Generic.List<Enemy>>("_enemies").IndexOf(a));
+        Assert.False(boss.IsImmune);
+    }
+}

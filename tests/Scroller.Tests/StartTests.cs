@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Scroller;
+using Xunit;
+
+public class StartTests
+{
+    /// <summary>Each start the README lists runs the built game for a few seconds of frames; none may
+    /// end it with an exception.</summary>
+    [Fact]
+    public void EveryStartRunsFramesWithoutAnException()
+    {
+        string[] starts =
+        {
+            "", "--orbit BEACON", "--planet CORE", "--planet AZURE",
+            "--planet BEACON", "--planet BEACON --room 7", "--planet EMBER", "--planet EMBER --room 4",
+        };
+        string game = Path.Combine(AppContext.BaseDirectory, "Scroller.dll");
+        var runs = new List<(string Args, Process P, System.Text.StringBuilder Log)>();
+        foreach (var args in starts)
+        {
+            var psi = new ProcessStartInfo("dotnet", $"\"{game}\" {args}")
+            { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppContext.BaseDirectory };
+            psi.Environment["ALSOFT_DRIVERS"] = "null";
+            var log = new System.Text.StringBuilder();
+            var p = Process.Start(psi);
+            p.OutputDataReceived += (_, e) => { lock (log) log.AppendLine(e.Data); };
+            p.ErrorDataReceived += (_, e) => { lock (log) log.AppendLine(e.Data); };
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            runs.Add((args, p, log));
+        }
+        System.Threading.Thread.Sleep(TimeSpan.FromSeconds(12));
+        foreach (var (args, p, log) in runs)
+        {
+            bool alive = !p.HasExited;
+            if (alive) { p.Kill(); p.WaitForExit(); }
+            string text;
+            lock (log) text = log.ToString();
+            Assert.True(alive && !text.Contains("Unhandled exception"), $"start '{args}':\n{text}");
+            Assert.Contains("[audio]", text);   // LoadContent ran and the cockpit was made
+        }
+    }
+}
+
+public class SceneFlowTests
+{
+    public SceneFlowTests() => Saves.Clear("player.sav", "ship.sav", "voyage.sav");
+
+    private static void Land(GameDriver g, string planet, Biome biome)
+    {
+        var cockpit = g.Get<CockpitScene>("_cockpit");
+        typeof(CockpitScene).GetField("_landed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cockpit, new PlanetProfile(planet, biome));
+        g.Call("LandOnPlanet");
+    }
+
+    [Fact]
+    public void LandingOpensTheCanteenTheShmupOrTheSurfaceAndBoardingLiftsOffIntoOrbit()
+    {
+        using var g = new GameDriver();
+        Land(g, "CORE", Biome.Barren);
+        Assert.Equal("Merchant", g.Get<object>("_scene").ToString());
+        Land(g, "AZURE", Biome.Ocean);
+        Assert.Equal("Shmup", g.Get<object>("_scene").ToString());
+        Land(g, "BEACON", Biome.Lush);
+        Assert.Equal("Planet", g.Get<object>("_scene").ToString());
+        Assert.Equal("Descending", g.Get<object>("_planetPhase").ToString());
+        g.Frames(150);                                                // the ship sets down, the hero blinks in
+        Assert.Equal("Active", g.Get<object>("_planetPhase").ToString());
+        Assert.True((bool)g.Call("PlayerNearShip"));
+        g.Get<Player>("_pilot").Backpack.Add(Good.Mercury, 20);
+        float wallet = g.Get<Player>("_pilot").Mercury;
+        g.Set("_planetPhase", "Boarding");
+        g.Frames(150);
+        Assert.Equal("Cockpit", g.Get<object>("_scene").ToString());
+        Assert.Equal("BEACON", g.Get<CockpitScene>("_cockpit").LandedPlanet.Name);
+        Assert.Equal(wallet + 20, g.Get<Player>("_pilot").Mercury);   // carried Mercury banked at liftoff
+    }
+
+    [Fact]
+    public void DyingOnAPlanetWakesTheHeroInOrbitWithTheBackpackEmptied()
+    {
+        using var g = new GameDriver();
+        Land(g, "EMBER", Biome.Volcanic);
+        g.Frames(150);
+        g.Get<Player>("_pilot").Backpack.Add(Good.Ore, 3);
+        g.Call("BeginDeath");
+        g.Set("_deathTimer", 4.9f);
+        g.Frames(10);
+        Assert.Equal("Cockpit", g.Get<object>("_scene").ToString());
+        Assert.Equal(0, g.Get<Player>("_pilot").Backpack.UsedSlots);
+        Assert.Equal(28, g.Get<int>("_health"));
+    }
+
+    [Fact]
+    public void RunningOutOfWaterInTheCockpitKillsAndRevivesThePilotAtHome()
+    {
+        using var g = new GameDriver();
+        g.Set("_scene", "Cockpit");
+        g.Get<Player>("_pilot").Resources.Water = 0.00001;
+        g.Frames(3);
+        Assert.False(g.Get<Player>("_pilot").Resources.Starved);
+        Assert.Equal("Cockpit", g.Get<object>("_scene").ToString());
+    }
+}
