@@ -291,11 +291,7 @@ public class ConstructionScene
             ArtKit.FillCircle(r, x + 60, y + 80, 5, new Color(80, 84, 92));
             for (int k = 0; k < 4; k++) r(x + 116, y + h - 18 - k * 12, 48, 10, k % 2 == 0 ? new Color(140, 100, 60) : new Color(120, 84, 50));
         }
-        else
-        {
-            RoomArt.DrawComingSoon(r, x, y, w, h);
-            return;
-        }
-        PixelText.Draw(r, name, x + (w - PixelText.Width(name, 1)) / 2, y + 4, 1, Gold);
+        else RoomArt.DrawComingSoon(r, x, y, w, h);
+        PixelText.Draw(r, name, x + (w - PixelText.Width(name, 1)) / 2, y - 10, 1, Gold);
     }
 }
