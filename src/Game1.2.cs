@@ -513,6 +513,12 @@ namespace Scroller
             _pits.Clear();
             foreach (var l in _lands) l.Tex?.Dispose();
             _lands.Clear();
+            // Nothing of the last map planet's room stays: its movers would index these platforms.
+            _platMovers.Clear(); _landMovers.Clear(); _lavaPits.Clear(); _drippers.Clear();
+            _tubes = Array.Empty<Tube>(); _tubeSolids.Clear(); _tubeHoles.Clear();
+            _wallPipes.Clear(); _fireDroppers.Clear(); _fireBoulders.Clear(); _fireVents.Clear();
+            _boss = null; _bossBody = null; _bossColumn = null; _fireGatePending = false;
+            BuildBorders();   // no room: the walls and ledges go too
             _bg?.Dispose(); _bg = null;   // procedural surface stays flat-sky
             _platforms.Add(RectF.FromCenter(WorldWidth / 2f, 460f, WorldWidth, 40f));
             _enemies.Clear();

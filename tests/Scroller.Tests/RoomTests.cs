@@ -55,4 +55,19 @@ public class RoomTests
         var hero = game.Get<RectF>("_player");
         Assert.InRange(hero.X, 0, 100);                            // arrived at the west portal
     }
+
+    [Fact]
+    public void APlanetWithoutAMapAfterOneWithMoversIsTheOpenField()
+    {
+        using var game = new GameDriver();
+        game.Call("GeneratePlanetSurface", new PlanetProfile("BEACON", Biome.Lush));
+        game.Call("ActivateRoom", game.Get<PlanetMap>("_map").Rooms[2], null);
+        game.Set("_scene", "Planet");
+        game.Frames(2);
+        game.Call("GeneratePlanetSurface", new PlanetProfile("VERDANT", Biome.Lush));
+        game.Frames(10);
+        Assert.Null(game.Get<Room>("_room"));
+        Assert.Empty(game.Get<System.Collections.Generic.List<PlatMover>>("_platMovers"));
+        Assert.Empty(game.Get<System.Collections.Generic.List<RectF>>("_sideWalls"));
+    }
 }
