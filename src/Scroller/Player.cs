@@ -50,7 +50,7 @@ public class Player
     public Player()
     {
         try { if (File.Exists(SavePath)) LoadFromText(File.ReadAllText(SavePath)); }
-        catch (IOException) { }
+        catch (Exception e) when (e is IOException or FormatException or OverflowException) { }   // a fresh character then
     }
 
     private (string Name, Inventory Inv)[] Inventories => new[]
