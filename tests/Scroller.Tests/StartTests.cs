@@ -33,7 +33,12 @@ public class StartTests
             p.BeginErrorReadLine();
             runs.Add((args, p, log));
         }
-        System.Threading.Thread.Sleep(TimeSpan.FromSeconds(12));
+        // Wait until every game has loaded its content (or died), then let it run frames a while.
+        var clock = Stopwatch.StartNew();
+        bool Loaded((string Args, Process P, System.Text.StringBuilder Log) r) { lock (r.Log) return r.P.HasExited || r.Log.ToString().Contains("[audio]"); }
+        while (clock.Elapsed < TimeSpan.FromSeconds(90) && !runs.TrueForAll(Loaded))
+            System.Threading.Thread.Sleep(200);
+        System.Threading.Thread.Sleep(TimeSpan.FromSeconds(5));
         foreach (var (args, p, log) in runs)
         {
             bool alive = !p.HasExited;
