@@ -149,7 +149,7 @@ public class ServerAuctionService : IAuctionService
     private static ItemActions.Result Result(bool ok, string message) => new() { Ok = ok, Message = message };
 
     // Trades are settled against the server's wallet: push what changed here first.
-    private TradeDto Trade(string path, object body)
+    private TradeDto Settle(string path, object body)
     {
         _player.Mercury = ServerLink.ReconcileWallet(_player.Mercury);
         var r = ServerLink.Call<TradeDto>(HttpMethod.Post, path, body, out var status);
@@ -166,10 +166,10 @@ public class ServerAuctionService : IAuctionService
 
     public ItemActions.Result Post(Good g, int qty, int unitPrice)
     {
-        if (!global::Scroller.Trade.IsAuctionable(g) || unitPrice <= 0 || qty <= 0 || _player.Backpack.Count(g) < qty)
+        if (!Trade.IsAuctionable(g) || unitPrice <= 0 || qty <= 0 || _player.Backpack.Count(g) < qty)
             return Result(false, "CAN'T POST");
         _player.Backpack.Remove(g, qty);
-        var r = Trade("/api/auction/post", new { good = g.ToString(), qty, unitPrice });
+        var r = Settle("/api/auction/post", new { good = g.ToString(), qty, unitPrice });
         if (!r.Ok) _player.Backpack.Add(g, qty);   // refused: the goods come back
         return Result(r.Ok, r.Ok ? "POSTED" : r.Error);
     }
@@ -178,7 +178,7 @@ public class ServerAuctionService : IAuctionService
     {
         var l = _board.Find(x => x.Id == id);
         if (l == null || !_player.Backpack.CanAccept(l.Good, qty)) return Result(false, "NO ROOM IN BACKPACK");
-        var r = Trade("/api/auction/buy", new { id, qty });
+        var r = Settle("/api/auction/buy", new { id, qty });
         if (r.Ok) _player.Backpack.Add(l.Good, qty);
         return Result(r.Ok, r.Ok ? "BOUGHT" : r.Error);
     }
@@ -187,7 +187,7 @@ public class ServerAuctionService : IAuctionService
     {
         var l = _board.Find(x => x.Id == id && x.Seller == _account);
         if (l == null || !_player.Backpack.CanAccept(l.Good, l.Qty)) return Result(false, "CAN'T TAKE IT BACK");
-        var r = Trade("/api/auction/cancel", new { id });
+        var r = Settle("/api/auction/cancel", new { id });
         if (r.Ok) _player.Backpack.Add(l.Good, r.Listing?.Qty ?? l.Qty);
         return Result(r.Ok, r.Ok ? "CANCELLED" : r.Error);
     }
