@@ -49,7 +49,7 @@ public class LocalAuctionService : IAuctionService
     private readonly List<Listing> _board = new();
     private int _made;   // listings ever made: ids and the stock's random stream follow it
 
-    public LocalAuctionService(Player player, int seed = 20260622, int count = 20, string savePath = "auction.sav", bool fresh = false)
+    public LocalAuctionService(Player player, int seed, int count, string savePath, bool fresh)
     {
         _player = player;
         _seed = seed;

@@ -93,7 +93,7 @@ public class ConstructionScene
         if (click)
         {
             var m = new Point(mouse.X / scale, mouse.Y / scale);
-            foreach (var (zone, act) in _hot.ToList())
+            foreach (var (zone, act) in _hot)
                 if (zone.Contains(m)) { act(); return; }
         }
 
@@ -192,8 +192,7 @@ public class ConstructionScene
         void T(string s, int x, int y, int sc, Color c) => PixelText.Draw(R, s, x, y, sc, c);
 
         var (sky, ground) = Palette(_planet.Biome);
-        ArtKit.Background((x, y, w, h, c) => R(x * W / ArtKit.WinW, y * H / ArtKit.WinH, Math.Max(1, w * W / ArtKit.WinW), Math.Max(1, h * H / ArtKit.WinH) + 1, c),
-            sky, Color.Lerp(sky, Color.Black, 0.6f));
+        for (int y = 0; y < 400; y++) R(0, y, W, 1, Color.Lerp(sky, Color.Black, 0.6f * y / 400f));
         R(0, 400, W, 80, ground);
         R(0, 400, W, 3, Color.Lerp(ground, Color.White, 0.25f));
         T("COLONY: " + _planet.Name, 24, 16, 3, Gold);
