@@ -1165,10 +1165,10 @@ public class CockpitScene
                 _vel = Vector3.Zero;
                 _autopilot = false;
                 _courseHeld = true;
-                LoadNavField(_navDest);
             }
             else
                 _autopilot = true;
+            LoadNavField(_navDest);
         }
         catch { } // start clean rather than hang on a bad file
     }

@@ -15,8 +15,8 @@ public partial class Game1 : Game
     {
         if (_cockpit.LogoutHasTrajectory)
         {
-            if (JustPressed(kb, Keys.C)) { _cockpit.LogoutKeepGoing(); Exit(); }
-            else if (JustPressed(kb, Keys.S)) { _cockpit.LogoutStopHere(); Exit(); }
+            if (JustPressed(kb, Keys.C)) { _cockpit.LogoutKeepGoing(); _pilot.Save(); Exit(); }
+            else if (JustPressed(kb, Keys.S)) { _cockpit.LogoutStopHere(); _pilot.Save(); Exit(); }
             else if (JustPressed(kb, Keys.N) || JustPressed(kb, Keys.Back) || JustPressed(kb, Keys.Escape))
                 _quitPrompt = false;
             return;
@@ -25,6 +25,7 @@ public partial class Game1 : Game
         {
             // Checkpoint the world before exiting.
             _cockpit.LogoutSaveInPlace();
+            _pilot.Save();
             Exit();
         }
         else if (JustPressed(kb, Keys.N) || JustPressed(kb, Keys.Back)) _quitPrompt = false;
@@ -32,7 +33,7 @@ public partial class Game1 : Game
 
     private void UpdatePauseMenu(KeyboardState kb)
     {
-        if (JustPressed(kb, Keys.Q)) { Exit(); return; }
+        if (JustPressed(kb, Keys.Q)) { _pilot.Save(); Exit(); return; }
         if (JustPressed(kb, Keys.Escape) || JustPressed(kb, Keys.Enter)) _paused = false;
     }
 

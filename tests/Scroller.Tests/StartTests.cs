@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Scroller;
 using Xunit;
 
@@ -109,5 +111,30 @@ public class SceneFlowTests
         g.Frames(3);
         Assert.False(g.Get<Player>("_pilot").Resources.Starved);
         Assert.Equal("Cockpit", g.Get<object>("_scene").ToString());
+    }
+
+    [Fact]
+    public void QuittingThroughThePromptKeepsTheFuelBurnedSoFar()
+    {
+        using (var g = new GameDriver())
+        {
+            g.Set("_scene", "Cockpit");
+            g.Get<Player>("_pilot").Fuel = 946f;
+            g.Set("_quitPrompt", true);
+            g.Call("UpdateQuitPrompt", new KeyboardState(Keys.Y));
+        }
+        Assert.Equal(946f, new Player().Fuel);
+    }
+
+    [Fact]
+    public void ARunningTripResumedAtTheNextStartShowsItsDestinationOnTheNavPlate()
+    {
+        var trip = new VoyageState(DateTime.UtcNow.Ticks, Vector3.Zero, new Vector3(1200, -40, 7), 495, -1, false, default);
+        File.WriteAllLines(Saves.PathOf("voyage.sav"), Voyage.Serialize(trip));
+        using var g = new GameDriver();
+        var cockpit = g.Get<CockpitScene>("_cockpit");
+        var plate = (string[])typeof(CockpitScene).GetField("_navField", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cockpit);
+        Assert.True(cockpit.VoyageInProgress);
+        Assert.Equal(new[] { "1200", "-40", "7" }, plate);
     }
 }

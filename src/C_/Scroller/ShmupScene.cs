@@ -43,6 +43,7 @@ public class ShmupScene
 
     readonly List<Vector4> _reefs = new();
     float _reefCd;
+    int _reefsSpawned;     // reefs made this dive; picks the band
 
     float _scroll;          // terrain scroll offset
     const float ScrollSpeed = 120f;
@@ -70,7 +71,7 @@ public class ShmupScene
         _bullets.Clear(); _enemies.Clear(); _reefs.Clear();
         _spawnCd = _reefCd = 0;
         _scroll = 0;
-        _spawnRow = 0;
+        _spawnRow = _reefsSpawned = 0;
         _tilt = _thrust = 0;
         _health = MaxHealth; _air = AirSeconds; _invuln = 0f; _leaving = false; _leaveT = 0f;
     }
@@ -183,8 +184,8 @@ public class ShmupScene
         _reefCd -= dt;
         if (_reefCd <= 0)
         {
-            bool top = (_reefs.Count & 1) == 0;
-            float h = 40 + (_reefs.Count % 3) * 18; // varying thickness
+            bool top = (_reefsSpawned & 1) == 0;
+            float h = 40 + (_reefsSpawned++ % 3) * 18; // varying thickness
             _reefs.Add(new Vector4(W + 30, top ? 0 : H - h, 60, h));
             _reefCd = 1.4f;
         }
