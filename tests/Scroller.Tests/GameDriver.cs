@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Scroller;
 
 /// <summary>Runs the game in the test process, frame by frame, and reads and sets its fields.</summary>
@@ -21,6 +24,17 @@ sealed class GameDriver : IDisposable
     public object Call(string method, params object[] args) => typeof(Game1).GetMethod(method, Any).Invoke(Game, args);
 
     public void Frames(int n) { for (int i = 0; i < n; i++) Game.RunOneFrame(); }
+
+    /// <summary>Holds these keys down, as the window reports them to Keyboard.GetState, until the next call.</summary>
+    public void Hold(params Keys[] keys)
+    {
+        var down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        down.Clear();
+        down.AddRange(keys);
+    }
+
+    /// <summary>One Update of a 60th of a second, without drawing or waiting for the frame's time.</summary>
+    public void Step() => Call("Update", new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
 
     public void Dispose() => Game.Dispose();
 }
