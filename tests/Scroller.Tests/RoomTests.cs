@@ -86,8 +86,8 @@ public class RoomTests
         return steps;
     }
 
-    /// <summary>Plays the key presses in turn, then lets go until the hero stands still. Gives the room a
-    /// portal was taken to, or where the hero stands (null when he never comes to rest).</summary>
+    /// <summary>Plays the key presses in turn (-1 frames: until the hero lands), then lets go until he stands
+    /// still. Gives the room a portal was taken to, or where the hero stands (null when he never comes to rest).</summary>
     private static (int To, RectF? Stand) Play(GameDriver g, params (Keys[] Keys, int Frames)[] presses)
     {
         foreach (var (keys, frames) in presses)
