@@ -15,6 +15,7 @@ public class Inventory
     public void SetCapacity(int capacity)
     {
         if (capacity >= Capacity) { Capacity = capacity; return; }
+        capacity = Math.Max(capacity, _slots.Count);   // the final budget: never strand an item
         // On a shrink, vacate any slot position that now falls outside the new budget BEFORE
         // setting Capacity — otherwise a live positional slot keeps its out-of-range Pos
         // (TryPlaceAt rejects pos >= Capacity) and FirstFreePos ignores it. Every displaced
@@ -68,11 +69,11 @@ public class Inventory
         return pos < _slots.Count ? _slots[pos] : null;
     }
 
-    /// <summary>The lowest free grid position, or -1. An unbounded inventory answers the next
-    /// packed index. Goods fill the lowest free position first.</summary>
+    /// <summary>The lowest free grid position, or -1. An unbounded packed inventory answers the
+    /// next packed index. Goods fill the lowest free position first.</summary>
     public int FirstFreePos()
     {
-        if (Capacity == int.MaxValue) return HasFreeSlot ? _slots.Count : -1;
+        if (Capacity == int.MaxValue && !Positional) return HasFreeSlot ? _slots.Count : -1;
         for (int p = 0; p < Capacity; p++)
         {
             bool taken = false;

@@ -14,6 +14,13 @@ public class InventoryTests
         Assert.Equal(Good.Ore, inv.SlotAt(0).Good);
         Assert.Equal(1, inv.FirstFreePos());
         Assert.Equal(Good.GunReacher, inv.SlotAt(2).Good);
+
+        var unbounded = new Inventory(positional: true);
+        unbounded.Add(Good.Lamp, 1);
+        unbounded.Add(Good.Flashlight, 1);
+        unbounded.RemoveFromSlot(0, 1);
+        unbounded.Add(Good.Ore, 1);                                 // takes the freed cell, not the held one
+        Assert.Equal((Good.Ore, Good.Flashlight), (unbounded.SlotAt(0)?.Good, unbounded.SlotAt(1)?.Good));
     }
 
     [Fact]
@@ -28,6 +35,12 @@ public class InventoryTests
         Assert.Equal(4, inv.UsedSlots);
         inv.SetCapacity(2);
         Assert.Equal(4, inv.Capacity);                              // never below what is held
+
+        var wide = new Inventory(8, positional: true);
+        foreach (int cell in new[] { 0, 1, 2, 7 }) wide.TryPlaceAt(Good.Lamp, 1, cell);
+        wide.SetCapacity(2);                                        // held to four cells: the fourth is free
+        Assert.Equal(4, wide.Capacity);
+        Assert.NotNull(wide.SlotAt(3));
     }
 
     [Fact]
