@@ -874,6 +874,7 @@ public class CockpitScene
         _orbiting = true;
         _orbitAutoFace = true;
         _autopilot = false;
+        _drifting = false;
         _courseHeld = false;
         DeleteVoyage();
         RecordDiscovery(idx); // orbit marks the world in the planet log
@@ -1033,6 +1034,7 @@ public class CockpitScene
         _departUtc = DateTime.UtcNow;
         _etaSeconds = (_navDest - _origin).Length() * TimeScale;
         _autopilot = true;
+        _drifting = false;
         _courseHeld = false;
         _navEdit = false;
         _shelfOpen = false;

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Scroller;
 using Xunit;
 
@@ -39,6 +41,31 @@ public class CockpitTests
         Assert.Equal(new Vector3(1, 1, 1), Flight.DriftPosition(Vector3.Zero, new Vector3(1, 1, 1), 5, 0));
         Assert.Equal(new Vector3(1, 1, 1), Flight.DriftPosition(Vector3.Zero, new Vector3(1, 1, 1), 9, 4));
         Assert.Equal(8f, Flight.EaseRadius(10f, 6f, 0.25f, 2f));
+    }
+
+    [Fact]
+    public void AnOrbitOrANewLegTakenOnTheDriftHomeEndsTheDrift()
+    {
+        Saves.Clear("player.sav", "ship.sav", "voyage.sav");
+        using var g = new GameDriver();
+        g.Set("_scene", "Cockpit");
+        var c = g.Get<CockpitScene>("_cockpit");
+        void Press(Keys k) { g.Hold(k); g.Step(); g.Hold(); g.Step(); }
+        FieldInfo Field(string name) => typeof(CockpitScene).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        void DriftHomeFromBeacon()
+        {
+            c.EnterOrbitAround("BEACON");
+            Field("_orbiting").SetValue(c, false);          // stranded beside BEACON, out of orbit
+            typeof(CockpitScene).GetMethod("BeginDriftHome", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, null);
+        }
+        DriftHomeFromBeacon();
+        Press(Keys.O);
+        Assert.True((bool)Field("_orbiting").GetValue(c));
+        Assert.False((bool)Field("_drifting").GetValue(c));
+        DriftHomeFromBeacon();
+        g.Get<Player>("_pilot").Fuel = 1000f;               // refuelled on the way
+        Press(Keys.G);
+        Assert.True(c.VoyageInProgress);
     }
 
     [Fact]
