@@ -127,10 +127,10 @@ public partial class Game1 : Game
         if (e.Spawn != null) e.Spawn.Live = null;
         // A boss's add reports its death to the boss.
         if (e.BossAdd && _boss != null) _boss.OnAddKilled();
-        // A killed dripper takes its brood count with it.
+        // A killed blob takes its own count off its dripper's brood.
         if (_blobDrippers.TryGetValue(e, out BlobDripper? sac))
         {
-            sac.ChildrenAlive = 0;
+            sac.ChildrenAlive--;
             _blobDrippers.Remove(e);
         }
         _enemies.RemoveAt(index);

@@ -412,6 +412,7 @@ namespace Scroller
                 FallFromY = ceiling,
             };
             _blobDrippers[blob] = _broodDripper;   // billed to the standing brood
+            _broodDripper.ChildrenAlive++;
             _enemies.Add(blob);
         }
 
@@ -651,7 +652,7 @@ namespace Scroller
             float cx = e.Rect.X + e.Rect.W / 2f;
             float bottom = e.Rect.Bottom;
             var (left, right, sep) = EnemyAi.SplitDirs(_rng.NextDouble(), _rng.NextDouble());
-            owner.ChildrenAlive = 2;
+            owner.ChildrenAlive += 1;   // the blob's own count becomes its two slimes
             SpawnBigSlime(cx, bottom, left, owner);
             SpawnBigSlime(cx + (sep ? 26f : 0f), bottom, right, owner);
         }
@@ -662,7 +663,7 @@ namespace Scroller
             if (owner == null) return;
             float cx = e.Rect.X + e.Rect.W / 2f;
             float bottom = e.Rect.Bottom;
-            owner.ChildrenAlive = 5;
+            owner.ChildrenAlive += 4;   // the blob's own count becomes its five slimes
             SpawnLittleSlimesAt(cx, bottom, owner, 5);
         }
 

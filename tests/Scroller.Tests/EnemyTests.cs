@@ -1,3 +1,4 @@
+using System.Linq;
 using Scroller;
 using Xunit;
 
@@ -122,6 +123,31 @@ public class BossFightTests
         Assert.Contains(g.Get<System.Collections.Generic.List<GroundItem>>("_groundItems"), i => i.Prize);
         Assert.Contains(3, g.Get<System.Collections.Generic.HashSet<int>>("_bossRoomsCleared"));
         Assert.True(g.Get<bool>("_bossDefeated"));
+    }
+
+    [Fact]
+    public void TheSlimeBossBroodCountsEverySlimeItsRainBlobsBecome()
+    {
+        using var g = new GameDriver();
+        g.Call("GeneratePlanetSurface", new PlanetProfile("BEACON", Biome.Lush));
+        g.Set("_scene", "Planet");
+        var room = g.Get<PlanetMap>("_map").Rooms[1];
+        room.Enemies.Add(new EnemySpec { Type = "bigslime", X = 900, Y = 272 });
+        g.Call("ActivateRoom", room, null);
+        g.Set("_player", new RectF(60, 344, 32, 96));
+        g.Call("SpawnRainBlob", 500f);
+        g.Call("SpawnRainBlob", 700f);
+        g.Frames(90);                                       // both land and split
+        g.Call("SpawnRainBlob", 300f);
+        g.Call("SpawnRainBlob", 400f);
+        var enemies = g.Get<System.Collections.Generic.List<Enemy>>("_enemies");
+        g.Call("KillEnemy", enemies.FindIndex(e => e.Kind == EnemyKind.Blob));   // one shot in the air
+        var brood = g.Get<object>("_broodDripper");
+        int Owned(string list) => g.Get<System.Collections.IList>(list).Cast<object>()
+            .Count(s => s.GetType().GetField("Owner").GetValue(s) == brood);
+        int blobs = g.Get<System.Collections.IDictionary>("_blobDrippers").Values.Cast<object>().Count(d => d == brood);
+        Assert.True(Owned("_bigSlimes") >= 4);
+        Assert.Equal(blobs + Owned("_bigSlimes") + Owned("_littleSlimes"), (int)brood.GetType().GetField("ChildrenAlive").GetValue(brood));
     }
 
     [Fact]
