@@ -379,6 +379,7 @@ public class InventoryScreen
             // A panel may be type-restricted - a drop the panel doesn't accept goes back where
             // it came from.
             if (dst.Accepts != null && !dst.Accepts(g)) { Flash("WRONG SLOT"); return; }
+            if (src.Accepts != null && UnequipOverflowsPack(g)) { Flash("PACK FULL - FREE A SLOT FIRST"); return; }
             int hovered = HoveredCell(dstIdx);
 
             if (hovered < 0)
