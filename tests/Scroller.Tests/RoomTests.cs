@@ -117,6 +117,7 @@ public class RoomTests
         g.Set("_fadeDir", 0);
         g.Set("_health", 28);
         g.Set("_slimeDebuff", 0f);
+        g.Set("_clingSlimes", 0);
         g.Set("_planetPhase", "Active");
         g.Set("_prevKeyboard", default(KeyboardState));
     }
