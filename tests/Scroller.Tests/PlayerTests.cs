@@ -1,3 +1,9 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Scroller;
 using Xunit;
 
@@ -91,15 +97,14 @@ public class PlayerTests
         p.SyncBackpackCapacity();
         for (int i = 0; i < 5; i++) p.Backpack.AddNewStack(Good.Lamp, 1);
         var screen = g.Get<InventoryScreen>("_surfaceInv");
-        var sb = g.Get<Microsoft.Xna.Framework.Graphics.SpriteBatch>("_spriteBatch");
+        var sb = g.Get<SpriteBatch>("_spriteBatch");
         sb.Begin();
-        screen.Draw(sb, (System.Collections.Generic.List<InventoryScreen.Panel>)g.Call("SurfacePanels"));
+        screen.Draw(sb, (List<InventoryScreen.Panel>)g.Call("SurfacePanels"));
         sb.End();
-        var cells = (System.Collections.IList)typeof(InventoryScreen).GetField("_cellHits", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
-        var freeCell = ((Microsoft.Xna.Framework.Rectangle R, int Panel, int Cell))cells[6];   // the backpack's seventh cell
-        var boost = new Microsoft.Xna.Framework.Point(475, 397);                                   // the BOOST slot
-        Microsoft.Xna.Framework.Input.MouseState At(Microsoft.Xna.Framework.Point at, bool down) =>
-            new(at.X, at.Y, 0, down ? Microsoft.Xna.Framework.Input.ButtonState.Pressed : 0, 0, 0, 0, 0);
+        var cells = (IList)typeof(InventoryScreen).GetField("_cellHits", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+        var freeCell = ((Rectangle R, int Panel, int Cell))cells[6];   // the backpack's seventh cell
+        var boost = new Point(475, 397);                             // the BOOST slot
+        MouseState At(Point at, bool down) => new(at.X, at.Y, 0, down ? ButtonState.Pressed : 0, 0, 0, 0, 0);
         screen.Update(At(boost, true), At(boost, false), 1, 0.016f);
         screen.Update(At(freeCell.R.Center, false), At(freeCell.R.Center, true), 1, 0.016f);
         Assert.Equal(1, p.Boost.Count(Good.Backpack4Slot));
