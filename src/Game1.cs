@@ -328,7 +328,7 @@ public partial class Game1 : Game
     private const float PipeBore = 26f;
     private const float PipeYTop = 170f;
     private const float PipeYBottomGap = 220f;
-    private const float BubbleScale = 2f * PipeH;   // least height between two pipes placed at random
+    private const float PipeMinSpacing = 2f * PipeH;   // least height between two pipes placed at random
     private const float ScorcherClearance = 170f;
     private const float DropperGirth = 42f;
     private const float DropperDrop = 46f;
@@ -488,7 +488,7 @@ public partial class Game1 : Game
     private readonly List<BoulderPoof> _boulderPoofs = new List<BoulderPoof>();
     private readonly List<FireVent> _fireVents = new List<FireVent>();
     private float _fireTimer;
-    private Microsoft.Xna.Framework.Input.KeyboardState _prevKeyboard;   // edge-detect key presses
+    private KeyboardState _prevKeyboard;   // edge-detect key presses
     private MouseState _prevMouse;
     private readonly List<Enemy> _enemies = new List<Enemy>();
     private readonly HashSet<int> _bossRoomsCleared = new HashSet<int>();
@@ -627,7 +627,7 @@ public partial class Game1 : Game
         BakeSurfaceTextures(p.Seed);
 
         _shipPresent = true;
-        _player = RectF.FromCenter(60f, ShipRiseSpeed, PlayerWidth, PlayerHeight);
+        _player = RectF.FromCenter(60f, 280f, PlayerWidth, PlayerHeight);
         _spawnPlayer = _player;
         _velocity = Vector2.Zero;
         _isJumping = false;
@@ -712,7 +712,7 @@ public partial class Game1 : Game
         _lightMap = new RenderTarget2D(GraphicsDevice, Width, Height);
         _lightTex = BakeRadialLight(256, 0.0f);
         _lampTex = BakeRadialLight(256, 0.72f);
-        _coneTex = BakeCone(1200, 660, 0.26f);
+        _coneTex = BakeCone((int)FlashRange, 660, 0.26f);
 
         _shipTex = PixelArt.Bake(GraphicsDevice, ShipArt, new Dictionary<char, Color>
         {
@@ -820,7 +820,7 @@ public partial class Game1 : Game
         // Login precedes everything.
         if (_scene == Scene.Login)
         {
-            if (_login.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, 2))
+            if (_login.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, WindowScale))
             {
                 _accountName = _login.AccountUsername;
                 ApplyLoginCharacter();
@@ -847,7 +847,7 @@ public partial class Game1 : Game
 
         if (_scene == Scene.Construction)
         {
-            _construction.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, 2);
+            _construction.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, WindowScale);
             _prevKeyboard = kb;
             _prevMouse = mouse;
             base.Update(gameTime);
@@ -856,7 +856,7 @@ public partial class Game1 : Game
 
         if (_scene == Scene.Merchant)
         {
-            if (_merchant.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, 2))
+            if (_merchant.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, WindowScale))
                 _scene = Scene.Cockpit;
             _prevKeyboard = kb;
             _prevMouse = mouse;
@@ -886,7 +886,7 @@ public partial class Game1 : Game
                 base.Update(gameTime);
                 return;
             }
-            if (_cockpit.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, 2))
+            if (_cockpit.Update(dt, kb, _prevKeyboard, mouse, _prevMouse, WindowScale))
             {
                 _cockpit.Silence();
                 LandOnPlanet();
@@ -931,7 +931,7 @@ public partial class Game1 : Game
         }
         if (_surfaceInv.IsOpen)
         {
-            _surfaceInv.Update(mouse, _prevMouse, 2, dt);
+            _surfaceInv.Update(mouse, _prevMouse, WindowScale, dt);
             _prevKeyboard = kb;
             _prevMouse = mouse;
             base.Update(gameTime);
@@ -980,10 +980,10 @@ public partial class Game1 : Game
 
         // Cling-slimes: 1/10th slower per slime, counting up to seven.
         // Beacon Armor ignores both the cling slowdown and the slime-pit debuff.
-        float speed = _pilot.HasBoots ? 286f : 220f;
+        float speed = _pilot.HasBoots ? MoveSpeed * BootsSpeedMul : MoveSpeed;
         bool ignoresSoak = _pilot.HasBeaconArmor;
-        if (!ignoresSoak) speed *= EnemyAi.ClingSpeedFactor(_clingSlimes, 7, 0.9f);
-        float cap = _slimeDebuff > 0f && !ignoresSoak ? speed * 0.5f : speed;
+        if (!ignoresSoak) speed *= EnemyAi.ClingSpeedFactor(_clingSlimes, ClingCap, ClingMaxSlow);
+        float cap = _slimeDebuff > 0f && !ignoresSoak ? speed * SlimeSlowFactor : speed;
         _velocity.X = MathHelper.Clamp(_velocity.X, -cap, cap);
 
         // ---- Aim: the held move keys, snapped to 8 directions. Down only
@@ -1003,12 +1003,12 @@ public partial class Game1 : Game
 
         // Jump buffering & coyote time.
         _coyoteTimer = onGround ? CoyoteTime : MathF.Max(0f, _coyoteTimer - dt);
-        _jumpBufferTimer = JustPressed(kb, Keys.Space) ? 0.12f : MathF.Max(0f, _jumpBufferTimer - dt);
+        _jumpBufferTimer = JustPressed(kb, Keys.Space) ? JumpBuffer : MathF.Max(0f, _jumpBufferTimer - dt);
 
         if (_jumpBufferTimer > 0f && _coyoteTimer > 0f)
         {
             // High-jump relic: apex height scales by HighJumpMul.
-            _velocity.Y = -700f * (_crouching ? CrouchJumpScale : 1f)
+            _velocity.Y = -JumpVelocity * (_crouching ? CrouchJumpScale : 1f)
                 * (_pilot.HasHighJump ? MathF.Sqrt(HighJumpMul) : 1f);
             _isJumping = true;
             _jumpBufferTimer = 0f;
@@ -1018,7 +1018,7 @@ public partial class Game1 : Game
         // Variable jump height cut on early release.
         if (JustReleased(kb, Keys.Space) && _isJumping && _velocity.Y < 0f)
         {
-            _velocity.Y *= 0.2f;
+            _velocity.Y *= JumpCut;
             _isJumping = false;
         }
         if (_velocity.Y >= 0f) _isJumping = false;
@@ -1027,13 +1027,13 @@ public partial class Game1 : Game
         if (JustPressed(kb, Keys.Down) && onGround) _crouching = true;
         if (JustPressed(kb, Keys.Up)) _crouching = false;
 
-        var standCheck = new RectF(_player.X, _player.Bottom - 96f, _player.W, 96f);
-        var crouchCheck = new RectF(_player.X, _player.Bottom - 48f, _player.W, 48f);
+        var standCheck = new RectF(_player.X, _player.Bottom - PlayerHeight, _player.W, PlayerHeight);
+        var crouchCheck = new RectF(_player.X, _player.Bottom - CrouchHeight, _player.W, CrouchHeight);
         bool standBlocked = OverheadBlocked(standCheck);
         _forcedSquat = onGround && standBlocked && !OverheadBlocked(crouchCheck);
 
         // Resizing keeps the feet where they are.
-        float targetH = _crouching || _forcedSquat ? 48f : 96f;
+        float targetH = _crouching || _forcedSquat ? CrouchHeight : PlayerHeight;
         if (targetH > _player.H && standBlocked)
         {
             _crouching = true;
@@ -1055,13 +1055,13 @@ public partial class Game1 : Game
 
         // Crushed by moving solids, or pinned under a low ceiling while on the
         // ground: one hit per crush, respecting invulnerability.
-        var crushCheck = new RectF(_player.X, _player.Bottom - 48f, _player.W, 48f);
-        bool crushing = Collision.IsCrushed(_player, BuildSurfaces(Solid.MoveY), RoomH, 1.5f)
+        var crushCheck = new RectF(_player.X, _player.Bottom - CrouchHeight, _player.W, CrouchHeight);
+        bool crushing = Collision.IsCrushed(_player, BuildSurfaces(Solid.MoveY), RoomH, CrushEpsilon)
             || (IsOnGround() && OverheadBlocked(crushCheck));
         if (crushing && !_beingCrushed && _invulnTimer <= 0f)
         {
-            _health -= 1;
-            _invulnTimer = 1f;
+            _health -= CrushDamage;
+            _invulnTimer = InvulnTime;
             if (_health <= 0) BeginDeath();
         }
         _beingCrushed = crushing;
@@ -1072,14 +1072,14 @@ public partial class Game1 : Game
             if (_player.Intersects(p)) { soaking = true; break; }
         if (soaking)
         {
-            _slimeDebuff = 30f;
+            _slimeDebuff = SlimeDebuffDuration;
             if (_clingSlimes > 0)
             {
                 _clingPeelTimer -= dt;
                 if (_clingPeelTimer <= 0f)
                 {
                     _clingSlimes--;
-                    _clingPeelTimer = 0.2f;
+                    _clingPeelTimer = ClingPeelInterval;
                 }
             }
         }
@@ -1103,11 +1103,11 @@ public partial class Game1 : Game
             _burnTick -= dt;
             if (_burnTick <= 0f)
             {
-                _burnTick = 0.6f;
+                _burnTick = BurnTickInterval;
                 if (_invulnTimer <= 0f)
                 {
                     _health -= 1;
-                    _invulnTimer = 1f;
+                    _invulnTimer = InvulnTime;
                     if (_health <= 0) BeginDeath();
                 }
             }
@@ -1125,7 +1125,7 @@ public partial class Game1 : Game
         if ((_bossBody != null || _fireGatePending) && !_bossLocked && pastTrigger)
         {
             _bossLocked = true;
-            _bossColumn = new RectF(_bossColumnX, 0f, 48f, RoomH);
+            _bossColumn = new RectF(_bossColumnX, 0f, BossColumnW, RoomH);
         }
         if (_bossColumn.HasValue)
         {
@@ -1164,7 +1164,7 @@ public partial class Game1 : Game
         if (emberGun) fire = JustPressed(kb, Keys.X) && !_bullets.Exists(b => b.Ember);
         else if (rapidGun) fire = kb.IsKeyDown(Keys.X) && _fireTimer <= 0f;
         else fire = JustPressed(kb, Keys.X);
-        if (fire && _bullets.Count < 3)
+        if (fire && _bullets.Count < MaxBullets)
         {
             var tip = BarrelTip();
             if (emberGun)
@@ -1172,10 +1172,10 @@ public partial class Game1 : Game
                 // Ember Cannon: a 12px coal at fireball speed, exactly one on field.
                 _bullets.Add(new Bullet
                 {
-                    Rect = RectF.FromCenter(tip.X, tip.Y, 12f, 12f),
+                    Rect = RectF.FromCenter(tip.X, tip.Y, EmberBulletSize, EmberBulletSize),
                     Velocity = _aim * FireballSpeed,
                     MaxRange = EmberBulletRange,
-                    Damage = 2,
+                    Damage = EmberBulletDamage,
                     Ember = true,
                 });
             }
@@ -1183,12 +1183,12 @@ public partial class Game1 : Game
             {
                 _bullets.Add(new Bullet
                 {
-                    Rect = RectF.FromCenter(tip.X, tip.Y, 7f, 7f),
-                    Velocity = _aim * 600f,
-                    MaxRange = (_aim.Y > 0.2f ? DownBulletRange : 200f) * RangeMul(),
+                    Rect = RectF.FromCenter(tip.X, tip.Y, BulletSize, BulletSize),
+                    Velocity = _aim * BulletSpeed,
+                    MaxRange = (_aim.Y > 0.2f ? DownBulletRange : BulletRange) * RangeMul(),
                     Damage = ShotDamage(),
                 });
-                if (rapidGun) _fireTimer = 0.12f;
+                if (rapidGun) _fireTimer = RapidFireInterval;
             }
         }
 
@@ -1226,13 +1226,13 @@ public partial class Game1 : Game
                     e.PauseTimer -= dt;
                     if (e.PauseTimer <= 0f)
                     {
-                        e.VelocityX = (_rng.NextDouble() < 0.5 ? -1f : 1f) * 60f;
+                        e.VelocityX = (_rng.NextDouble() < 0.5 ? -1f : 1f) * EnemySpeed;
                         e.State = EnemyState.Walking;
                     }
                     break;
 
                 case EnemyState.Walking:
-                    e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+                    e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
                     MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
 
                     float ewx = e.VelocityX >= 0f ? 1f : -1f;
@@ -1240,14 +1240,14 @@ public partial class Game1 : Game
                     if (MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt))
                     {
                         e.TubeJump = false;
-                        e.VelocityX = -ewx * 60f;
+                        e.VelocityX = -ewx * EnemySpeed;
                     }
                     else if (!GroundAhead(e))
                     {
                         if (e.BossAdd)
                         {
                             // Boss adds never step off a ledge.
-                            e.VelocityX = -ewx * 60f;
+                            e.VelocityX = -ewx * EnemySpeed;
                         }
                         else if (e.TubeJump || EnemyAi.FallAtLedge(_rng.NextDouble()))
                         {
@@ -1256,28 +1256,28 @@ public partial class Game1 : Game
                             e.FallFromY = e.Rect.Y;
                         }
                         else
-                            e.VelocityX = -ewx * 60f;
+                            e.VelocityX = -ewx * EnemySpeed;
                     }
                     break;
 
                 case EnemyState.Falling:
                     float fwx = e.VelocityX >= 0f ? 1f : -1f;
                     if (MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt))
-                        e.VelocityX = -fwx * 60f;
+                        e.VelocityX = -fwx * EnemySpeed;
 
-                    e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+                    e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
                     if (MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt) && e.Rect.Y > e.FallFromY + 1f)
                     {
                         // Tube hoppers land and keep walking.
                         if (e.TubeJump)
                         {
-                            e.VelocityX = (e.VelocityX >= 0f ? 1f : -1f) * 60f;
+                            e.VelocityX = (e.VelocityX >= 0f ? 1f : -1f) * EnemySpeed;
                             e.State = EnemyState.Walking;
                         }
                         else
                         {
                             e.State = EnemyState.Paused;
-                            e.PauseTimer = 1f;
+                            e.PauseTimer = EnemyLandPause;
                         }
                     }
                     break;
@@ -1299,14 +1299,14 @@ public partial class Game1 : Game
             if (_bigSlimes.Count < SlimeRainCap)
             {
                 var (topX, botX) = BossRainSpan();
-                for (int i = 0; i < 8; i++)
-                    SpawnRainBlob(topX + (botX - topX) * (i + 0.5f) / 8f);
+                for (int i = 0; i < SlimeRainCount; i++)
+                    SpawnRainBlob(topX + (botX - topX) * (i + 0.5f) / SlimeRainCount);
             }
-            if (LiveBossAdds() < 8)
+            if (LiveBossAdds() < SlimeAddCap)
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < SlimeAddsPerSlam; i++)
                     SpawnBossAdd(_bossBody, EnemyKind.Skitter, PurpleAdd);
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < SlimeAddsPerSlam; i++)
                     SpawnBossAdd(_bossBody, EnemyKind.Lurker, YellowAdd);
             }
         }
@@ -1330,13 +1330,13 @@ public partial class Game1 : Game
                 {
                     Kind = EnemyKind.Blob,
                     State = EnemyState.Falling,
-                    Rect = new RectF(dr.X - 13f, dr.MouthY, 26f, 26f),
+                    Rect = new RectF(dr.X - BlobWidth / 2f, dr.MouthY, BlobWidth, BlobHeight),
                     Health = 1,
                     FallFromY = dr.MouthY,
                 };
                 _blobDrippers[e] = dr;
                 dr.ChildrenAlive = 1;
-                dr.Timer = 5f;
+                dr.Timer = DripInterval;
                 _enemies.Add(e);
             }
         }
@@ -1345,7 +1345,7 @@ public partial class Game1 : Game
         for (int li = _littleSlimes.Count - 1; li >= 0; li--)
         {
             var ls = _littleSlimes[li];
-            if (_clingSlimes < 7 && _player.Intersects(ls.Rect))
+            if (_clingSlimes < ClingCap && _player.Intersects(ls.Rect))
             {
                 // Sticky on contact: one more cling slime (the clinging debuff
                 // is the slowdown itself — see the speed cap above).
@@ -1356,30 +1356,30 @@ public partial class Game1 : Game
             }
             ls.Life -= dt;
             if (ls.Life <= 0f) { ls.Owner.ChildrenAlive--; _littleSlimes.RemoveAt(li); continue; }
-            ls.VY = MathF.Min(ls.VY + 1200f * dt, EnemyMaxFall);
+            ls.VY = MathF.Min(ls.VY + EnemyGravity * dt, EnemyMaxFall);
             MoveCollideY(ref ls.Rect, ref ls.VY, ls.VY * dt);
             ls.DirTimer -= dt;
             if (ls.DirTimer <= 0f)
             {
-                ls.VX = EnemyAi.WanderStep(_rng.NextDouble()) * 40f;
-                ls.DirTimer = 0.5f;
+                ls.VX = EnemyAi.WanderStep(_rng.NextDouble()) * LittleSlimeSpeed;
+                ls.DirTimer = LittleSlimeWanderInterval;
             }
             float lsWx = ls.VX >= 0f ? 1f : -1f;
             if (MoveCollideX(ref ls.Rect, ref ls.VX, ls.VX * dt))
-                ls.VX = -lsWx * 40f;
+                ls.VX = -lsWx * LittleSlimeSpeed;
         }
 
         // Big slimes: fall, wander, burst into little slimes on contact.
         for (int i = _bigSlimes.Count - 1; i >= 0; i--)
         {
             var big = _bigSlimes[i];
-            big.VY = MathF.Min(big.VY + 1200f * dt, EnemyMaxFall);
+            big.VY = MathF.Min(big.VY + EnemyGravity * dt, EnemyMaxFall);
             MoveCollideY(ref big.Rect, ref big.VY, big.VY * dt);
             big.DirTimer -= dt;
             if (big.DirTimer <= 0f)
             {
                 big.VX = EnemyAi.WanderStep(_rng.NextDouble()) * BigSlimeSpeed;
-                big.DirTimer = 0.6f;
+                big.DirTimer = BigSlimeWanderInterval;
             }
             float bigWx = big.VX >= 0f ? 1f : -1f;
             if (MoveCollideX(ref big.Rect, ref big.VX, big.VX * dt))
@@ -1389,14 +1389,14 @@ public partial class Game1 : Game
                 if (_invulnTimer <= 0f)
                 {
                     _health--;
-                    _invulnTimer = 1f;
+                    _invulnTimer = InvulnTime;
                     int dir = _player.X + _player.W / 2f < big.Rect.X + big.Rect.W / 2f ? -1 : 1;
-                    _velocity.X = dir * 240f;
-                    _velocity.Y = -320f;
+                    _velocity.X = dir * KnockbackX;
+                    _velocity.Y = -KnockbackY;
                     _isJumping = false;
                     if (_health <= 0) BeginDeath();
                 }
-                SpawnLittleSlimesAt(big.Rect.X + big.Rect.W / 2f, big.Rect.Y + big.Rect.H / 2f, big.Owner, 5);
+                SpawnLittleSlimesAt(big.Rect.X + big.Rect.W / 2f, big.Rect.Y + big.Rect.H / 2f, big.Owner, LittleSprayCount);
                 big.Owner.ChildrenAlive += 4;
                 _bigSlimes.RemoveAt(i);
             }
@@ -1421,12 +1421,12 @@ public partial class Game1 : Game
                 if (_player.Intersects(e.Rect)
                     || (e.Kind == EnemyKind.FireSpider && HeroTouchingSpiderLegs(e)))
                 {
-                    _health--;
-                    _invulnTimer = 1f;
+                    _health -= ContactDamage;
+                    _invulnTimer = InvulnTime;
                     // Knock the hero away from the enemy.
                     int dir = _player.X + _player.W / 2f < e.Rect.X + e.Rect.W / 2f ? -1 : 1;
-                    _velocity.X = dir * 240f;
-                    _velocity.Y = -320f;
+                    _velocity.X = dir * KnockbackX;
+                    _velocity.Y = -KnockbackY;
                     _isJumping = false;
                     if (_health <= 0) BeginDeath();
                     break;
@@ -1469,7 +1469,7 @@ public partial class Game1 : Game
                     }
                     if (_enemies[j].Kind == EnemyKind.FireSnake)
                     {
-                        if (_enemies[j].SnakeRise < 0.5f) continue; // only once at least half risen
+                        if (_enemies[j].SnakeRise < FireSnakeExposedRise) continue; // only once at least half risen
                         _bullets.RemoveAt(i);
                         _enemies[j].Health--;
                         _enemies[j].HitFlash = HitFlashTime;
@@ -1520,7 +1520,7 @@ public partial class Game1 : Game
                             Good = drop,
                             X = big.Rect.X + big.Rect.W / 2f,
                             Y = big.Rect.Y + big.Rect.H / 2f,
-                            Life = 10f,
+                            Life = GroundItemLife,
                         });
                     _bigSlimes.RemoveAt(j);
                     _bullets.RemoveAt(i);
@@ -1546,11 +1546,11 @@ public partial class Game1 : Game
                     _fireballs.RemoveAt(i); // the armor eats them
                 else if (_invulnTimer <= 0f)
                 {
-                    _health--;
-                    _invulnTimer = 1f;
+                    _health -= FireballDamage;
+                    _invulnTimer = InvulnTime;
                     int dir = _player.X + _player.W / 2f < fb.Rect.X + fb.Rect.W / 2f ? -1 : 1;
-                    _velocity.X = dir * 240f;
-                    _velocity.Y = -320f;
+                    _velocity.X = dir * KnockbackX;
+                    _velocity.Y = -KnockbackY;
                     _isJumping = false;
                     _fireballs.RemoveAt(i);
                     if (_health <= 0) BeginDeath();
@@ -1562,7 +1562,7 @@ public partial class Game1 : Game
         for (int i = _groundItems.Count - 1; i >= 0; i--)
         {
             var dropped = _groundItems[i];
-            dropped.Bob += dt * 3f;
+            dropped.Bob += dt * GroundItemBobRate;
             if (!dropped.Prize)
             {
                 dropped.Life -= dt;
@@ -1676,7 +1676,7 @@ public partial class Game1 : Game
         new RectF(0, 0, Width, Height).Draw(_spriteBatch, _pixel, Color.Black * 0.72f);
         int maxW = 0;
         foreach (string o in all) maxW = Math.Max(maxW, Fonts.Width(o, 2));
-        int cardW = Math.Max(520, maxW + ShipH), cardH = 190;
+        int cardW = Math.Max(520, maxW + 48), cardH = 190;
         int cdx = (Width - cardW) / 2, cy = (Height - cardH) / 2;
         new RectF(cdx, cy, cardW, cardH).Draw(_spriteBatch, _pixel, new Color(16, 20, 28));
         Color frame = new(96, 116, 148);
@@ -1706,10 +1706,10 @@ public partial class Game1 : Game
         GraphicsDevice.SetRenderTarget(null);
         GraphicsDevice.Clear(Color.Black);
         _spriteBatch.Begin(samplerState: SamplerState.PointClamp);
-        _spriteBatch.Draw(_screen, new Rectangle(0, 0, Width * 2, Height * 2), Color.White);
+        _spriteBatch.Draw(_screen, new Rectangle(0, 0, Width * WindowScale, Height * WindowScale), Color.White);
         _spriteBatch.End();
-        if (_scene == Scene.Construction) _construction.Draw(_spriteBatch, 2);
-        if (_scene == Scene.Shmup) _shmup.DrawShipHiRes(_spriteBatch, 2);
+        if (_scene == Scene.Construction) _construction.Draw(_spriteBatch, WindowScale);
+        if (_scene == Scene.Shmup) _shmup.DrawShipHiRes(_spriteBatch, WindowScale);
         base.Draw(gameTime);
     }
 
@@ -1744,7 +1744,7 @@ public partial class Game1 : Game
 
         if (_scene == Scene.Login)
         {
-            GraphicsDevice.Clear(new Color(SlimeRainCap, 20, 30));
+            GraphicsDevice.Clear(new Color(16, 20, 30));
             _login.Draw(_spriteBatch);
             return;
         }
@@ -1765,7 +1765,7 @@ public partial class Game1 : Game
                 _spriteBatch.Draw(_wallTex, new Rectangle((int)w.X, (int)w.Y, (int)w.W, (int)w.H),
                     new Rectangle(0, (int)w.Y, (int)w.W, h), Color.White);
                 var seam = new RectF(w.X < RoomW / 2f ? w.Right - 3f : w.X, w.Y, 3f, w.H);
-                seam.Draw(_spriteBatch, _pixel, Scale(_groundColor, HighJumpMul) * FireVentActiveTime);
+                seam.Draw(_spriteBatch, _pixel, Scale(_groundColor, 1.4f) * 0.85f);
             }
         foreach (var l in _lands)
             _spriteBatch.Draw(l.Tex, l.Pos + new Vector2(l.X - l.X0, l.OffY), Color.White);
@@ -1798,7 +1798,7 @@ public partial class Game1 : Game
             for (int x = left; x < right; x++)
             {
                 float floor = GooFloorAt(x, pit);
-                float surface = pit.Y + MathF.Sin(_clock * ReceivedMsgTime + x * 0.05f) * 2f;
+                float surface = pit.Y + MathF.Sin(_clock * 2.5f + x * 0.05f) * 2f;
                 float h = floor - surface;
                 if (h < 5) continue;
                 new RectF(x, surface, 1, h).Draw(_spriteBatch, _pixel, GooColor * 0.7f);
@@ -1814,7 +1814,7 @@ public partial class Game1 : Game
                 float surface = pit.Y + MathF.Sin(_clock * 3.2f + x * 0.06f) * 2f;
                 float h = floor - surface;
                 if (h < 5) continue;
-                float flicker = FireVentActiveTime + 0.15f * MathF.Sin(_clock * 6f + x * DoorOpenTime);
+                float flicker = 0.85f + 0.15f * MathF.Sin(_clock * 6f + x * 0.3f);
                 new RectF(x, surface, 1, h).Draw(_spriteBatch, _pixel, LavaColor * flicker);
                 new RectF(x, surface, 1, MathF.Min(4f, h)).Draw(_spriteBatch, _pixel, LavaSurface * flicker);
             }
@@ -1824,7 +1824,7 @@ public partial class Game1 : Game
             if (e.Route != null)
             {
                 float ccx = e.Rect.X + e.Rect.W / 2f;
-                int facing = e.Route.PointAt(e.RouteDist + 2f).X < ccx - CoyoteTime ? -1 : 1;
+                int facing = e.Route.PointAt(e.RouteDist + 2f).X < ccx - 0.1f ? -1 : 1;
                 _creatures.Draw(_spriteBatch, e.Kind, e.Rect, facing, e.Surface, _clock,
                     e.HitFlash > 0, EnemyHitColor);
             }
@@ -1860,7 +1860,7 @@ public partial class Game1 : Game
             {
                 var o = _ship.X + _ship.W / 2f;
                 float hy = _ship.Y - 12f;
-                var clr = new Color(120, 220, 255) * (BossColumnDropTime + 0.6f * MathF.Abs(MathF.Sin(_clock * 3f)));
+                var clr = new Color(120, 220, 255) * (0.4f + 0.6f * MathF.Abs(MathF.Sin(_clock * 3f)));
                 DrawLine(new Vector2(o - 9f, hy), Vector2.Normalize(new Vector2(9f, -11f)), 14f, 3f, clr);
                 DrawLine(new Vector2(o + 9f, hy), Vector2.Normalize(new Vector2(-9f, -11f)), 14f, 3f, clr);
             }
@@ -1885,7 +1885,7 @@ public partial class Game1 : Game
         foreach (var e in _enemies)
             if (e.Route == null)
             {
-                bool flash = e.State == EnemyState.Paused && (int)(e.PauseTimer * 8f) % 2 == 0;
+                bool flash = e.State == EnemyState.Paused && (int)(e.PauseTimer * EnemyBlinkRate) % 2 == 0;
                 int facing = e.VelocityX < 0 ? -1 : 1;
                 var r = e.Rect;
                 bool on = e.HitFlash > 0 || flash;
@@ -1903,7 +1903,7 @@ public partial class Game1 : Game
                     var at = c; float ang = e.SpinAngle;
                     if (e.PauseTimer > 0f)        // mid-turn: ease from the old pose to the new one
                     {
-                        float k = 1f - e.PauseTimer / 0.35f;
+                        float k = 1f - e.PauseTimer / CreeperCornerPause;
                         at = Vector2.Lerp(e.TurnFromPos, c, k);
                         ang = MathHelper.Lerp(e.TurnFromAng, e.SpinAngle, k);
                     }
@@ -1944,10 +1944,10 @@ public partial class Game1 : Game
         // ground loot: bobs, and blinks out during its last two seconds
         foreach (var it in _groundItems)
         {
-            float by = it.Y + MathF.Sin(it.Bob) * 3f;
+            float by = it.Y + MathF.Sin(it.Bob) * GroundItemBob;
             if (it.Prize) { DrawPrizeCube(it, by); continue; }   // ? block: pixel art bobs on its own
-            if (it.Life < 2f && (int)(it.Life * 8f) % 2 == 0) continue;
-            var o = new RectF(it.X - 6, by - 6, 12, 12);
+            if (it.Life < 2f && (int)(it.Life * GroundItemBlinkRate) % 2 == 0) continue;
+            var o = new RectF(it.X - GroundItemSize / 2f, by - GroundItemSize / 2f, GroundItemSize, GroundItemSize);
             o.Draw(_spriteBatch, _pixel, new Color(20, 24, 30));
             new RectF(o.X + 2, o.Y + 2, o.W - 4, o.H - 4).Draw(_spriteBatch, _pixel, InventoryScreen.GoodColor(it.Good));
         }
@@ -1986,13 +1986,13 @@ public partial class Game1 : Game
                 if (_planetPhase == PlanetPhase.Active)
                 {
                     var tip = BarrelTip() - _aim * BarrelLength;
-                    DrawLine(tip, _aim, BarrelLength, 4f, BarrelColor);
+                    DrawLine(tip, _aim, BarrelLength, BarrelThickness, BarrelColor);
                 }
             }
             foreach (var b in _bullets)
                 if (b.Ember)
                 {
-                    float fl = BossWanderMin + 0.2f * MathF.Sin(_clock * 22f + b.Traveled * 0.12f);
+                    float fl = 0.8f + 0.2f * MathF.Sin(_clock * 22f + b.Traveled * 0.12f);
                     var y = b.Rect;
                     new RectF(y.X - 4f, y.Y - 4f, y.W + 8, y.H + 8).Draw(_spriteBatch, _pixel, new Color(255, 110, 30) * (0.5f * fl));
                     y.Draw(_spriteBatch, _pixel, new Color(255, 165, 55) * fl);
@@ -2003,11 +2003,11 @@ public partial class Game1 : Game
             // boss fireballs: animated glow — the flicker is the gameplay tell
             foreach (var bb in _fireballs)
             {
-                float fl = BossWanderMin + 0.2f * MathF.Sin(_clock * 22f + bb.Traveled * 0.12f);
+                float fl = 0.8f + 0.2f * MathF.Sin(_clock * 22f + bb.Traveled * 0.12f);
                 var y = bb.Rect;
                 new RectF(y.X - 3f, y.Y - 3f, y.W + 6, y.H + 6).Draw(_spriteBatch, _pixel, new Color(255, 110, 30) * (0.45f * fl));
                 y.Draw(_spriteBatch, _pixel, new Color(255, 165, 55) * fl);
-                new RectF(y.X + ReceivedMsgTime, y.Y + ReceivedMsgTime, y.W - 5, y.H - 5).Draw(_spriteBatch, _pixel, new Color(255, 244, 205));
+                new RectF(y.X + 2.5f, y.Y + 2.5f, y.W - 5, y.H - 5).Draw(_spriteBatch, _pixel, new Color(255, 244, 205));
             }
         }
         DrawFireBoulders();
@@ -2033,19 +2033,19 @@ public partial class Game1 : Game
         // screen-space HUD: identity transform, so no camera shake
         _spriteBatch.Begin();
         {
-            float barW = 6;
-            float barMax = EnemyWidth * barW - 2;
-            var hudFrame = new RectF(ShakeMag, ShakeMag, barMax + 6, 22);
+            float barW = HealthTickW + HealthTickGap;
+            float barMax = MaxHealth * barW - 2;
+            var hudFrame = new RectF(HudX - 3, HudY - 3, barMax + 6, 22);
             hudFrame.Draw(_spriteBatch, _pixel, HealthFrameColor);
             for (int i = 0; i < MaxHealth; i++)
             {
                 Color fill = i < _health ? HealthColor : HealthEmptyColor;
-                var tick = new RectF(14 + i * barW, 14, 4, HealthTickH);
+                var tick = new RectF(HudX + i * barW, HudY, HealthTickW, HealthTickH);
                 tick.Draw(_spriteBatch, _pixel, fill);
             }
             if (_slimeDebuff > 0f) DrawSlimeDebuff();
         }
-        Fonts.Draw(_spriteBatch, _planetName, 14, 62, 2, new Color(220, 230, 240));
+        Fonts.Draw(_spriteBatch, _planetName, (int)HudX, (int)HudNameY, 2, new Color(220, 230, 240));
         // received-message toast, fading out over its last half second
         if (_receivedTimer > 0f && _receivedText != null && _planetPhase != PlanetPhase.Dying)
         {
@@ -2082,9 +2082,9 @@ public partial class Game1 : Game
         }
         if (_planetPhase == PlanetPhase.Dying)
         {
-            float dcx = 800 / 2f, dcy = 480 / 2f;
-            float dark = MathHelper.Clamp(_deathTimer / 0.7f, 0f, 1f) * 0.7f;
-            new RectF(0, 0, 800, 480).Draw(_spriteBatch, _pixel, Color.Black * dark);
+            float dcx = Width / 2f, dcy = Height / 2f;
+            float dark = MathHelper.Clamp(_deathTimer / DeathSlide, 0f, 1f) * 0.7f;
+            new RectF(0, 0, Width, Height).Draw(_spriteBatch, _pixel, Color.Black * dark);
             // hero: frozen in place until the explosion; then he vanishes
             if (!_deathExploded)
                 _hero.Draw(_spriteBatch, new RectF(_deathHeroScreen.X, _deathHeroScreen.Y,
@@ -2092,11 +2092,11 @@ public partial class Game1 : Game
             // blast: expanding rings between TCenter and TBoom
             if (_deathTimer >= TCenter && _deathTimer < TBoom)
             {
-                float bt = MathHelper.Clamp((_deathTimer - TCenter) / 0.35f, 0f, 1f);
+                float bt = MathHelper.Clamp((_deathTimer - TCenter) / DeathBoom, 0f, 1f);
                 float maxR = 220f;
                 for (int n = 0; n < 4; n++)
                 {
-                    float rr = maxR * bt * (BossColumnDropTime + 0.2f * n);
+                    float rr = maxR * bt * (0.4f + 0.2f * n);
                     var core = n < 2 ? new Color(255, 250, 200) : new Color(255, 150, 40);
                     float a = (1f - bt) * (1f - n * 0.18f);
                     new RectF(dcx - rr, dcy - rr, rr * 2, rr * 2)
@@ -2107,11 +2107,11 @@ public partial class Game1 : Game
             float white;
             if (_deathTimer < TBoom) white = 0f;
             else if (_deathTimer < TWhite)
-                white = MathHelper.Clamp((_deathTimer - TBoom) / 0.5f, 0f, 1f);
+                white = MathHelper.Clamp((_deathTimer - TBoom) / DeathWhite, 0f, 1f);
             else
                 white = MathHelper.Lerp(1f, 0.35f, MathHelper.Clamp((_deathTimer - TWhite) / 0.5f, 0f, 1f));
             if (white > 0f)
-                new RectF(0, 0, 800, 480).Draw(_spriteBatch, _pixel, Color.White * white);
+                new RectF(0, 0, Width, Height).Draw(_spriteBatch, _pixel, Color.White * white);
             if (_deathTimer >= TWhite)
             {
                 int fw = Fonts.Width("MISSION FAILED", 4);
@@ -2121,7 +2121,7 @@ public partial class Game1 : Game
             }
         }
         if (_fade > 0f)
-            new RectF(0, 0, 800, 480).Draw(_spriteBatch, _pixel, Color.Black * _fade);
+            new RectF(0, 0, Width, Height).Draw(_spriteBatch, _pixel, Color.Black * _fade);
         _spriteBatch.End();
         // backpack overlay last, over the HUD, in its own batch
         if (_surfaceInv.IsOpen)
@@ -2151,9 +2151,9 @@ public partial class Game1 : Game
 
     // the camera centres on the player, clamped to the room, plus any shake
     private float CameraLeft()
-        => MathHelper.Clamp(_player.X + _player.W / 2f - 400f, 0, Math.Max(0, RoomW - Width)) + ShakeOffset(BossCrawlSpeed);
+        => MathHelper.Clamp(_player.X + _player.W / 2f - Width / 2f, 0, Math.Max(0, RoomW - Width)) + ShakeOffset(90f);
     private float CameraTop()
-        => MathHelper.Clamp(_player.Bottom - 48f - 240f, 0, Math.Max(0, RoomH - Height)) + ShakeOffset(BoulderFloorMargin);
+        => MathHelper.Clamp(_player.Bottom - 48f - Height / 2f, 0, Math.Max(0, RoomH - Height)) + ShakeOffset(80f);
 
     private float ShakeOffset(float freq)
         => _shakeTimer > 0 ? MathF.Sin(_clock * freq) * ShakeMag * (_shakeTimer / _shakeDur) : 0f;
@@ -2178,12 +2178,12 @@ public partial class Game1 : Game
         _bossRoomsCleared.Clear();
         GeneratePlanetSurface(profile);
         _construction.SetPlanet(profile);      // construction knows the planet's materials
-        float noseY = GroundTopAt(136f);       // the ship settles where the player will touch down
-        _shipLandedY = noseY - 48f;            // ship bottom meets the player's bottom
+        float noseY = GroundTopAt(ShipHomeX + ShipW / 2f);       // the ship settles where the player will touch down
+        _shipLandedY = noseY - ShipH;            // ship bottom meets the player's bottom
         // the ship starts above the screen and falls in
-        _ship = new RectF(BossDriftVx, -88f, 72f, 48f);
-        _player = RectF.FromCenter(_ship.X + DebuffY, _shipLandedY - 48f,
-            PlayerWidth, 96f);
+        _ship = new RectF(ShipHomeX, -88f, ShipW, ShipH);
+        _player = RectF.FromCenter(_ship.X + ShipW / 2f, _shipLandedY - PlayerHeight / 2f,
+            PlayerWidth, PlayerHeight);
         _spawnPlayer = _player;
         _velocity = Vector2.Zero;
         _health = MaxHealth;             // fresh dive
@@ -2254,7 +2254,7 @@ public partial class Game1 : Game
         _littleSlimes.Clear();
         _bigSlimes.Clear();
         foreach (var (hx, hw) in room.Holes)
-            _drippers.Add(new BlobDripper { X = hx, W = hw, MouthY = CeilingUndersideAt(hx), Timer = 5f, ChildrenAlive = 0 });
+            _drippers.Add(new BlobDripper { X = hx, W = hw, MouthY = CeilingUndersideAt(hx), Timer = DripInterval, ChildrenAlive = 0 });
         _doorOpen.Clear();
         _doorWallsX.Clear();
         _doorFloorsY.Clear();
@@ -2318,9 +2318,9 @@ public partial class Game1 : Game
             {
                 var en = new Enemy
                 {
-                    Rect = new RectF(sp.X, sp.Y, EnemyWidth, 24f),
-                    Health = 3, State = EnemyState.Walking, Kind = k,
-                    Surface = Surface.Floor, CrawlLeft = EnemyAi.CrawlDistance(_rng.NextDouble(), 48f, 160f)
+                    Rect = new RectF(sp.X, sp.Y, EnemyWidth, EnemyHeight),
+                    Health = CrawlerHealth, State = EnemyState.Walking, Kind = k,
+                    Surface = Surface.Floor, CrawlLeft = EnemyAi.CrawlDistance(_rng.NextDouble(), SkitterCrawlMin, SkitterCrawlMax)
                 };
                 _enemies.Add(en);
                 PlaceInTube(en, sp.Tube);
@@ -2365,8 +2365,8 @@ public partial class Game1 : Game
         _shipPresent = room.Ship;
         if (room.Ship)
         {
-            _shipLandedY = GroundTopAt(136f) - 48f;
-            _ship = new RectF(BossDriftVx, _shipLandedY, 72f, 48f);
+            _shipLandedY = GroundTopAt(ShipHomeX + ShipW / 2f) - ShipH;
+            _ship = new RectF(ShipHomeX, _shipLandedY, ShipW, ShipH);
         }
 
         if (entry != null)
@@ -2378,8 +2378,8 @@ public partial class Game1 : Game
         else
         {
             _player = room.Ship
-                ? RectF.FromCenter(_ship.X + DebuffY, _shipLandedY - 48f, PlayerWidth, 96f)
-                : RectF.FromCenter(BoulderFloorMargin, GroundTopAt(BoulderFloorMargin) - 48f, PlayerWidth, 96f);
+                ? RectF.FromCenter(_ship.X + ShipW / 2f, _shipLandedY - PlayerHeight / 2f, PlayerWidth, PlayerHeight)
+                : RectF.FromCenter(80f, GroundTopAt(80f) - PlayerHeight / 2f, PlayerWidth, PlayerHeight);
             _arrivalRoomId = 0;
             _arrivalPortalId = null;
             _crouching = false;
@@ -2390,12 +2390,12 @@ public partial class Game1 : Game
         if (_crouching)
         {
             float feet = _player.Bottom;
-            _player.H = 48f;
-            _player.Y = feet - 48f;
+            _player.H = CrouchHeight;
+            _player.Y = feet - CrouchHeight;
         }
         if (entry != null && _crossedGrounded)
             SnapToGround();
-        _invulnTimer = BossColumnDropTime;
+        _invulnTimer = 0.4f;
         _beingCrushed = false;
     }
 
@@ -2406,7 +2406,7 @@ public partial class Game1 : Game
         {
             // Enter at the chosen corner, standing on THIS room's floor.
             float px = _crossedDir >= 0 ? p.LandRightX : p.LandLeftX;
-            float left = px - HealthTickH;
+            float left = px - PlayerWidth / 2f;
             float top = RoomH;
             bool found = false;
             foreach (var pl in _platforms)
@@ -2418,40 +2418,40 @@ public partial class Game1 : Game
                     float surf = lm.SurfaceAt(px);
                     if (!found || surf > top) { top = surf; found = true; }
                 }
-            _player = new RectF(left, top - 96f, PlayerWidth, 96f);
+            _player = new RectF(left, top - PlayerHeight, PlayerWidth, PlayerHeight);
             return;
         }
         if (p.IsPlaced)
         {
             var r = p.Rect!.Value;
-            x = r.X + r.W / 2f - HealthTickH;
-            y = r.Bottom - 96f;
+            x = r.X + r.W / 2f - PlayerWidth / 2f;
+            y = r.Bottom - PlayerHeight;
         }
         else
         switch (p.Edge)
         {
             case PortalEdge.Left:
                 x = 10f;
-                y = p.At + p.Size / 2f - 48f;
+                y = p.At + p.Size / 2f - PlayerHeight / 2f;
                 break;
             case PortalEdge.Right:
                 x = room.W - PlayerWidth - 10f;
-                y = p.At + p.Size / 2f - 48f;
+                y = p.At + p.Size / 2f - PlayerHeight / 2f;
                 break;
             case PortalEdge.Top:
-                x = p.At + p.Size / 2f - HealthTickH;
+                x = p.At + p.Size / 2f - PlayerWidth / 2f;
                 y = 10f;
                 break;
             case PortalEdge.Bottom:
-                x = p.At + p.Size / 2f - HealthTickH;
-                y = room.H - 96f - 10f;
+                x = p.At + p.Size / 2f - PlayerWidth / 2f;
+                y = room.H - PlayerHeight - 10f;
                 break;
             default:
-                x = BoulderFloorMargin;
-                y = room.H - 96f - BigSlimeSpeed;
+                x = 80f;
+                y = room.H - PlayerHeight - 50f;
                 break;
         }
-        _player = new RectF(x, y, PlayerWidth, 96f);
+        _player = new RectF(x, y, PlayerWidth, PlayerHeight);
     }
 
     private static RectF PortalTrigger(Room room, PortalDef p)
@@ -2486,7 +2486,7 @@ public partial class Game1 : Game
 
             if (!touching) continue;
             // Top portals need a running jump.
-            if (p.Edge == PortalEdge.Top && MathF.Abs(_velocity.X) < 120f) continue;
+            if (p.Edge == PortalEdge.Top && MathF.Abs(_velocity.X) < AngledJumpMinVX) continue;
             if (p.Kind == PortalKind.Door && !upPressed) continue;
             if (p.Lock != null) continue; // locked portals don't open here
 
@@ -2579,18 +2579,18 @@ public partial class Game1 : Game
             if (!p.IsPlaced && (p.Edge == PortalEdge.Left || p.Edge == PortalEdge.Right)) { portalEdge = p.Edge; break; }
         if (portalEdge == PortalEdge.Right)
         {
-            _bossColumnX = room.W - 150f - 48f;
-            _bossTriggerX = room.W - 300f;
+            _bossColumnX = room.W - BossColumnX - BossColumnW;
+            _bossTriggerX = room.W - BossTriggerX;
             _bossTriggerEast = false;
         }
         else
         {
-            _bossColumnX = 150f;
-            _bossTriggerX = 300f;
+            _bossColumnX = BossColumnX;
+            _bossTriggerX = BossTriggerX;
             _bossTriggerEast = true;
         }
         if (kind == BossKind.Slime)
-            _bossColumnX = portalEdge == PortalEdge.Right ? room.W - 48f - 10f : 10f;
+            _bossColumnX = portalEdge == PortalEdge.Right ? room.W - BossColumnW - 10f : 10f;
     }
     private void ThrowWave(Enemy from, EnemyKind kind)
     {
@@ -2602,10 +2602,10 @@ public partial class Game1 : Game
             float ang = i / 10f * MathF.PI * 2f;
             _enemies.Add(new Enemy
             {
-                Rect = new RectF(cx - 14f, cy - 12f, EnemyWidth, 24f),
+                Rect = new RectF(cx - EnemyWidth / 2f, cy - EnemyHeight / 2f, EnemyWidth, EnemyHeight),
                 VelocityX = MathF.Cos(ang) * 240f,
-                VelocityY = MathF.Sin(ang) * SkitterWallJumpVy - 520f,
-                Health = 3, Kind = kind, State = EnemyState.Falling, BossAdd = true,
+                VelocityY = MathF.Sin(ang) * 260f - 520f,
+                Health = CrawlerHealth, Kind = kind, State = EnemyState.Falling, BossAdd = true,
                 Launched = kind == EnemyKind.Popper
             });
         }
@@ -2648,9 +2648,9 @@ public partial class Game1 : Game
         _enemies.Add(new Enemy
         {
             Kind = EnemyKind.FireSnake,
-            Rect = new RectF(x - 30f, baseY, 60f, 0f),
-            Health = 24, SnakeBaseY = baseY,
-            SnakePhase = FireSnakePhase.Submerged, SnakeTimer = BossPopIntervalMin, SnakeRise = 0f
+            Rect = new RectF(x - FireSnakeW / 2f, baseY, FireSnakeW, 0f),
+            Health = FireSnakeHealth, SnakeBaseY = baseY,
+            SnakePhase = FireSnakePhase.Submerged, SnakeTimer = 1.1f, SnakeRise = 0f
         });
     }
     private void ArmFireSnakeGate(Room room, float x, float y)
@@ -2664,14 +2664,14 @@ public partial class Game1 : Game
             if (!p.IsPlaced && (p.Edge == PortalEdge.Left || p.Edge == PortalEdge.Right)) { portalEdge = p.Edge; break; }
         if (portalEdge == PortalEdge.Right)
         {
-            _bossColumnX = room.W - 48f - 10f;
-            _bossTriggerX = room.W - 300f;
+            _bossColumnX = room.W - BossColumnW - 10f;
+            _bossTriggerX = room.W - BossTriggerX;
             _bossTriggerEast = false;
         }
         else
         {
             _bossColumnX = 10f;
-            _bossTriggerX = 300f;
+            _bossTriggerX = BossTriggerX;
             _bossTriggerEast = true;
         }
     }
@@ -2704,14 +2704,14 @@ public partial class Game1 : Game
     {
         _spiderStage = SpiderStage.Emerging;
         _cutsceneLock = true;
-        _spiderEmergeT = 3f;
+        _spiderEmergeT = FireSpiderEmergeTime;
         float bx = _fireSnakeX;
         float by = _fireSnakeY;
         _spider = new Enemy
         {
             Kind = EnemyKind.FireSpider,
-            Rect = new RectF(bx - TubeSpeed, by, 140f, 0f),
-            Health = 24,
+            Rect = new RectF(bx - FireSpiderBodyW / 2f, by, FireSpiderBodyW, 0f),
+            Health = FireSpiderHealth,
             SnakeBaseY = by, SnakeRise = 0f
         };
         _enemies.Add(_spider);
@@ -2741,7 +2741,7 @@ public partial class Game1 : Game
         if (_spider != null)
         {
             var b = _spider.Rect;
-            _spiderDeathArea = new RectF(b.X - BossCrawlSpeed, b.Y - 60f,
+            _spiderDeathArea = new RectF(b.X - 90f, b.Y - 60f,
                 b.W + 180f, b.H + 130f);
             for (int i = 0; i < 6; i++)
             {
@@ -2777,13 +2777,13 @@ public partial class Game1 : Game
         if (_spiderStage == SpiderStage.Emerging)
         {
             _spiderEmergeT -= dt;
-            e.SnakeRise = 1f - MathHelper.Clamp(_spiderEmergeT / 3f, 0f, 1f);
-            float h = e.SnakeRise * 96f;
-            e.Rect = new RectF(e.Rect.X, e.SnakeBaseY - h, 140f, h);
+            e.SnakeRise = 1f - MathHelper.Clamp(_spiderEmergeT / FireSpiderEmergeTime, 0f, 1f);
+            float h = e.SnakeRise * FireSpiderBodyH;
+            e.Rect = new RectF(e.Rect.X, e.SnakeBaseY - h, FireSpiderBodyW, h);
             if (_spiderEmergeT <= 0f)
             {
                 e.SnakeRise = 1f;
-                e.Rect = new RectF(e.Rect.X, e.SnakeBaseY - 96f, 140f, 96f);
+                e.Rect = new RectF(e.Rect.X, e.SnakeBaseY - FireSpiderBodyH, FireSpiderBodyW, FireSpiderBodyH);
                 // Rising onto him is the opener: he tags you on the way up.
                 SpiderHitHero();
                 BeginDarkArena();
@@ -2808,7 +2808,7 @@ public partial class Game1 : Game
                 float fx = e.Rect.X + e.Rect.W/2f;
                 float fy = e.Rect.Y + e.Rect.H/2f;
                 // Omnidirectional: a few fireballs in random directions from the body centre.
-                for (int s = 0; s < 3; s++)
+                for (int s = 0; s < FireSpiderShots; s++)
                 {
                     float ang = (float)(_rng.NextDouble() * Math.PI * 2.0);
                     ShootFireball(fx, fy, MathF.Cos(ang), MathF.Sin(ang), FireballRange);
@@ -2820,7 +2820,7 @@ public partial class Game1 : Game
     {
         if (_invulnTimer > 0f) return;
         _health--;
-        _invulnTimer = 1f;
+        _invulnTimer = InvulnTime;
         _isJumping = false;
         if (_health <= 0) BeginDeath();
     }
@@ -2834,13 +2834,13 @@ public partial class Game1 : Game
     }
     private void UpdateSpiderThrow(float dt)
     {
-        _throwT = MathF.Min(1f, _throwT + dt / 0.55f);
+        _throwT = MathF.Min(1f, _throwT + dt / FireSpiderThrowTime);
         float t = _throwT * _throwT * (3f - 2f * _throwT);
         int n = _platforms.Count;
         var pl = _platforms[n - 1];
-        var dest = new Vector2(pl.X + pl.W / 2f - HealthTickH, pl.Y - 96f);
+        var dest = new Vector2(pl.X + pl.W / 2f - PlayerWidth / 2f, pl.Y - PlayerHeight);
         var cur = Vector2.Lerp(_throwFrom, dest, t);
-        _player = new RectF(cur.X, cur.Y, PlayerWidth, 96f);
+        _player = new RectF(cur.X, cur.Y, PlayerWidth, PlayerHeight);
         _velocity = Vector2.Zero;
         if (_throwT >= 1f)
         {
@@ -2862,9 +2862,9 @@ public partial class Game1 : Game
         if (_spider == null) { _spiderMoving = false; return; }
         _spiderMoveT = MathF.Min(1f, _spiderMoveT + dt / 0.55f);
         float t = _spiderMoveT * _spiderMoveT * (3f - 2f * _spiderMoveT);
-        var dest = new Vector2(40f, 200f);
+        var dest = new Vector2(FireSpiderCornerX, FireSpiderTopY);
         var cur = Vector2.Lerp(_spiderMoveFrom, dest, t);
-        _spider.Rect = new RectF(cur.X, cur.Y, 140f, 96f);
+        _spider.Rect = new RectF(cur.X, cur.Y, FireSpiderBodyW, FireSpiderBodyH);
         if (_spiderMoveT >= 1f)
         {
             _spiderMoving = false;
@@ -2881,11 +2881,11 @@ public partial class Game1 : Game
     {
         if (_spiderFeet == null) return false;
         var hub = SpiderHub(e.Rect);
-        var box = new RectF(_player.X - 8f, _player.Y - 8f, _player.W + HealthTickH, _player.H + HealthTickH);
-        for (int i = 0; i < 7 && i < _spiderFeet.Length; i++)
+        var box = new RectF(_player.X - 8f, _player.Y - 8f, _player.W + 16f, _player.H + 16f);
+        for (int i = 0; i < FireSpiderLegs && i < _spiderFeet.Length; i++)
         {
             float ang = LegAngle(i);
-            var knee = hub + new Vector2(MathF.Cos(ang), MathF.Sin(ang)) * HealthTickH;
+            var knee = hub + new Vector2(MathF.Cos(ang), MathF.Sin(ang)) * 16f;
             var foot = _spiderFeet[i];
             // Sample each leg as knee→knee-high→foot.
             var kneeHigh = new Vector2((knee.X + foot.X) * 0.5f, (knee.Y + foot.Y) * 0.5f - 26f);
@@ -2918,9 +2918,9 @@ public partial class Game1 : Game
     {
         // Wander inside the current 800x480 viewport.
         minX = MathF.Max(CameraLeft() + 20f, 12f);
-        maxX = MathF.Min(CameraLeft() + 800f - 140f - 20f, RoomW - 140f - 12f);
+        maxX = MathF.Min(CameraLeft() + Width - FireSpiderBodyW - 20f, RoomW - FireSpiderBodyW - 12f);
         minY = MathF.Max(CameraTop() + 20f, 12f);
-        maxY = MathF.Min(CameraTop() + 480f - 96f - 20f, RoomH - 96f - 12f);
+        maxY = MathF.Min(CameraTop() + Height - FireSpiderBodyH - 20f, RoomH - FireSpiderBodyH - 12f);
         if (maxX < minX) maxX = minX;
         if (maxY < minY) maxY = minY;
     }
@@ -2935,10 +2935,10 @@ public partial class Game1 : Game
     }
     private void SeedSpiderFeet(Enemy e)
     {
-        _spiderFeet = new Vector2[7];
+        _spiderFeet = new Vector2[FireSpiderLegs];
         var hub = SpiderHub(e.Rect);
         float len = 133f;
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < FireSpiderLegs; i++)
         {
             float ang = LegAngle(i);
             _spiderFeet[i] = hub + new Vector2(MathF.Cos(ang), MathF.Sin(ang)) * len;
@@ -2960,11 +2960,11 @@ public partial class Game1 : Game
         e.VelocityX = dir.X;
         e.VelocityY = dir.Y;
         // Step toward the target, landing exactly on it, clamped to the room.
-        float step = 120f * dt;
+        float step = FireSpiderSpeed * dt;
         var next = dist <= step ? _spiderTarget : cur + dir * step;
-        next.X = MathHelper.Clamp(next.X, 12f, RoomW - 140f - 12f);
-        next.Y = MathHelper.Clamp(next.Y, 12f, RoomH - 96f - 12f);
-        e.Rect = new RectF(next.X, next.Y, 140f, 96f);
+        next.X = MathHelper.Clamp(next.X, 12f, RoomW - FireSpiderBodyW - 12f);
+        next.Y = MathHelper.Clamp(next.Y, 12f, RoomH - FireSpiderBodyH - 12f);
+        e.Rect = new RectF(next.X, next.Y, FireSpiderBodyW, FireSpiderBodyH);
     }
 
     // Steps the spider's feet toward plant points around its hub, leading with its velocity.
@@ -2977,7 +2977,7 @@ public partial class Game1 : Game
         Vector2 bodyLead = new(e.VelocityX, e.VelocityY);
         bodyLead *= 26f;
         const float legReach = 133f;
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < FireSpiderLegs; i++)
         {
             float baseAng = LegAngle(i);
             Vector2 plant = hub + new Vector2(MathF.Cos(baseAng), MathF.Sin(baseAng)) * legReach
@@ -2998,7 +2998,7 @@ public partial class Game1 : Game
         var surfaces = new List<Collision.Surface>();
         for (int i = 0, n = _platforms.Count; i < n; i++)
             surfaces.Add(Collision.Surface.Ledge(_platforms[i]));
-        int under = Collision.Support(_player, surfaces, grounded: true, 20f);
+        int under = Collision.Support(_player, surfaces, grounded: true, LandStep);
         return under < 0;
     }
 
@@ -3036,25 +3036,25 @@ public partial class Game1 : Game
         if (sp.Kind == EnemyKind.Creeper)
         {
             // A creeper sits on the platform found under its spawn point.
-            float feetY = sp.Y + 24f + 2f;
-            RectF host = HostPlatformFor(sp.X + 14f, feetY);
-            return new Enemy { Rect = new RectF(sp.X, host.Y - 24f, EnemyWidth, 24f),
-                Health = 3,
+            float feetY = sp.Y + EnemyHeight + 2f;
+            RectF host = HostPlatformFor(sp.X + EnemyWidth / 2f, feetY);
+            return new Enemy { Rect = new RectF(sp.X, host.Y - EnemyHeight, EnemyWidth, EnemyHeight),
+                Health = CrawlerHealth,
                 State = EnemyState.Walking, Kind = EnemyKind.Creeper, Surface = Surface.Floor,
                 Host = host, Spawn = sp, SpinAngle = 0f,
                 Spin = _rng.NextDouble() < 0.5 ? -1 : 1,
-                DirTimer = 10f + (float)_rng.NextDouble() * 5f };
+                DirTimer = CreeperDirMin + (float)_rng.NextDouble() * (CreeperDirMax - CreeperDirMin) };
         }
         if (sp.Kind == EnemyKind.Emberfang)
         {
-            return new Enemy { Rect = new RectF(sp.X, sp.Y, EmberfangW, 48f),
-                Health = 8,
+            return new Enemy { Rect = new RectF(sp.X, sp.Y, EmberfangW, EmberfangH),
+                Health = EmberfangHealth,
                 State = EnemyState.Falling, Kind = EnemyKind.Emberfang,
                 Surface = Surface.Floor, Spawn = sp, SpinAngle = 0f };
         }
-        float v = (_rng.NextDouble() < 0.5 ? -1 : 1) * 60f;
-        return new Enemy { Rect = new RectF(sp.X, sp.Y, EnemyWidth, 24f), VelocityX = v,
-            Health = sp.Kind == EnemyKind.Flicker ? 2 : 3,
+        float v = (_rng.NextDouble() < 0.5 ? -1 : 1) * EnemySpeed;
+        return new Enemy { Rect = new RectF(sp.X, sp.Y, EnemyWidth, EnemyHeight), VelocityX = v,
+            Health = sp.Kind == EnemyKind.Flicker ? FlickerHealth : CrawlerHealth,
             State = EnemyState.Walking, Spawn = sp, Kind = sp.Kind, Surface = Surface.Floor,
             Stare = sp.Stare,
             CrawlLeft = EnemyAi.CrawlDistance(_rng.NextDouble()),
@@ -3073,7 +3073,7 @@ public partial class Game1 : Game
             RectF r = _platforms[i];
             if (cx < r.X || cx > r.Right) continue;
             float gap = r.Y - feetY;
-            if (gap >= -24f && gap < bestGap) { bestGap = gap; best = r; }
+            if (gap >= -EnemyHeight && gap < bestGap) { bestGap = gap; best = r; }
         }
         return best;
     }
@@ -3112,7 +3112,7 @@ public partial class Game1 : Game
                 Good = prize,
                 X = e.Rect.X + e.Rect.W / 2f,
                 Y = e.Rect.Y + e.Rect.H / 2f,
-                Life = critterPage ? 0f : 10f,
+                Life = critterPage ? 0f : GroundItemLife,
                 Prize = critterPage,
             });
         }
@@ -3120,13 +3120,13 @@ public partial class Game1 : Game
 
     static RectF GroundItemRect(GroundItem gi)
     {
-        float s = gi.Prize ? 20f : 12f;
+        float s = gi.Prize ? PrizeCubeSize : GroundItemSize;
         return new RectF(gi.X - s / 2f, gi.Y - s / 2f, s, s);
     }
 
     void DrawPrizeCube(GroundItem gi, float y)
     {
-        float s = 20f;
+        float s = PrizeCubeSize;
         var r = new RectF(gi.X - s / 2f, y - s / 2f, s, s);
         // Spinning-cube stand-in: front face flickers with the bob phase.
         Color face = ((int)(gi.Bob * 2f) % 2 == 0)
@@ -3164,14 +3164,14 @@ public partial class Game1 : Game
         float right = (sp.Live?.Rect.Right ?? sp.X + EnemyWidth);
         float camLeft = CameraLeft();
         const float Margin = 400f;
-        return right >= camLeft - Margin && left <= camLeft + 800f + Margin;
+        return right >= camLeft - Margin && left <= camLeft + Width + Margin;
     }
 
     bool SpawnPointSafe(EnemySpawn sp)
     {
-        float dx = sp.X + 14f - (_player.X + _player.W / 2f);
-        float dy = sp.Y + 12f - (_player.Y + _player.H / 2f);
-        return dx * dx + dy * dy >= 420f * 420f;
+        float dx = sp.X + EnemyWidth / 2f - (_player.X + _player.W / 2f);
+        float dy = sp.Y + EnemyHeight / 2f - (_player.Y + _player.H / 2f);
+        return dx * dx + dy * dy >= SafeSpawnDist * SafeSpawnDist;
     }
 
     void UpdateSpawns()
@@ -3323,7 +3323,7 @@ public partial class Game1 : Game
         foreach (LandMass lm in _lands)
         {
             if (lm.Ceiling || x < lm.X || x > lm.X + lm.W) continue;
-            return Microsoft.Xna.Framework.MathHelper.Clamp(lm.SurfaceAt(x), pit.Y, pit.Bottom);
+            return MathHelper.Clamp(lm.SurfaceAt(x), pit.Y, pit.Bottom);
         }
         return pit.Bottom;
     }
@@ -3383,7 +3383,7 @@ public partial class Game1 : Game
             heroSurfaces.Add(Collision.Surface.Land(lm));
             riders.Add(lm);
         }
-        int rideIdx = Collision.Support(_player, heroSurfaces, grounded, 20f);
+        int rideIdx = Collision.Support(_player, heroSurfaces, grounded, LandStep);
         object? riding = rideIdx >= 0 ? riders[rideIdx] : null;
         foreach (Enemy e in _enemies)
         {
@@ -3391,7 +3391,7 @@ public partial class Game1 : Game
             if (e.Route != null) continue;
             if (e.State == EnemyState.Falling) continue; // a launch leaves the belt
             if (e.Kind != EnemyKind.Flicker && e.Kind != EnemyKind.Lurker && e.Kind != EnemyKind.Popper) continue;
-            int under = Collision.Support(e.Rect, heroSurfaces, grounded: true, 20f);
+            int under = Collision.Support(e.Rect, heroSurfaces, grounded: true, LandStep);
             if (under >= 0) e.RideMover = riders[under];
         }
         foreach (PlatMover m in _platMovers)
@@ -3407,7 +3407,7 @@ public partial class Game1 : Game
                 float oy = m.Y0 + m.Move.Dy * m.MoveT;
                 float dy = oy - old.Y;
                 _platforms[m.Index] = new RectF(old.X, oy, old.W, old.H);
-                if (riding == (object)m) _player.Y += dy;
+                if (riding == m) _player.Y += dy;
                 if (dy != 0f) CarryRidersY(m, dy);
                 continue;
             }
@@ -3419,7 +3419,7 @@ public partial class Game1 : Game
                 step = 0f;
             }
             _platforms[m.Index] = new RectF(old.X + step, old.Y, old.W, old.H);
-            if (riding == (object)m) _player.X += step;
+            if (riding == m) _player.X += step;
             else if (step != 0f) PushHeroOffMover(Collision.Surface.Ledge(_platforms[m.Index], step), step);
             if (step != 0f) CarryRiders(m, step);
         }
@@ -3434,7 +3434,7 @@ public partial class Game1 : Game
                 step = 0f;
             }
             lm.X += step;
-            if (riding == (object)lm) _player.X += step;
+            if (riding == lm) _player.X += step;
             else if (step != 0f) PushHeroOffMover(Collision.Surface.Land(lm, step), step);
             if (step != 0f) CarryRiders(lm, step);
         }
@@ -3458,7 +3458,7 @@ public partial class Game1 : Game
     void PushHeroOffMover(Collision.Surface mover, float step)
     {
         float startX = _player.X;
-        Collision.MoverPush(ref _player, mover, step, 20f);
+        Collision.MoverPush(ref _player, mover, step, LandStep);
         if (_player.X == startX) return;
         float target = _player.X;
         var prev = _player;
@@ -3466,7 +3466,7 @@ public partial class Game1 : Game
         foreach (RectF r in SolidRects(Solid.MoveX))
             if (!prev.Intersects(r) && _player.Intersects(r))
                 target = step > 0f ? Math.Min(target, r.X - _player.W) : Math.Max(target, r.Right);
-        _player.X = Microsoft.Xna.Framework.MathHelper.Clamp(target, 0f, RoomW - _player.W);
+        _player.X = MathHelper.Clamp(target, 0f, RoomW - _player.W);
     }
 
     // A belt stops dead at the room edges, walls, other platforms and floating
@@ -3500,7 +3500,7 @@ public partial class Game1 : Game
         {
             float x = spec.X + i;
             float basis = InterpSurface(spec.Surface, x, spec.Y);
-            float wob = (MathF.Sin(i * 0.21f + seed) + MathF.Sin(i * 0.083f + seed * BossHopCadence))
+            float wob = (MathF.Sin(i * 0.21f + seed) + MathF.Sin(i * 0.083f + seed * 1.7f))
                         * 0.5f * spec.Amp;
             if (spec.Ceiling)
             {
@@ -3519,19 +3519,19 @@ public partial class Game1 : Game
                     // A slope's body hangs below its own surface.
                     float t = cols > 1 ? i / (float)(cols - 1) : 0f;
                     float shape = spec.H * (0.42f + 0.58f * MathF.Sin(MathF.PI * t));
-                    float rough = (MathF.Sin(i * BossColumnDropTime + seed * 2.3f) * 0.5f + 0.5f) * 9f;
+                    float rough = (MathF.Sin(i * 0.4f + seed * 2.3f) * 0.5f + 0.5f) * 9f;
                     bottom[i] = top[i] + shape + rough;
                 }
                 else if (spec.Square)
                 {
-                    float rough = (MathF.Sin(i * BossColumnDropTime + seed * 2.3f) * 0.5f + 0.5f) * 4f;
+                    float rough = (MathF.Sin(i * 0.4f + seed * 2.3f) * 0.5f + 0.5f) * 4f;
                     bottom[i] = spec.Y + spec.H + rough;
                 }
                 else
                 {
                     float t = cols > 1 ? i / (float)(cols - 1) : 0f;
                     float shape = spec.H * (0.42f + 0.58f * MathF.Sin(MathF.PI * t));
-                    float rough = (MathF.Sin(i * BossColumnDropTime + seed * 2.3f) * 0.5f + 0.5f) * 9f;
+                    float rough = (MathF.Sin(i * 0.4f + seed * 2.3f) * 0.5f + 0.5f) * 9f;
                     bottom[i] = spec.Y + shape + rough;
                 }
                 // The band always has body (≥4px): a flat mesa sitting exactly
@@ -3554,7 +3554,7 @@ public partial class Game1 : Game
         var stoneColor = spec.Rock ? soilHi
             : Color.Lerp(_groundColor, new Color(118, 176, 78), 0.45f);
         var soilLo = _groundColor;
-        var soilDeep = Scale(_groundColor, BossColumnDropTime);
+        var soilDeep = Scale(_groundColor, 0.4f);
         for (int i = 0; i < cols; i++)
         {
             int rt = (int)top[i] - y0, cb = (int)bottom[i] - y0;
@@ -3567,9 +3567,9 @@ public partial class Game1 : Game
                     : from < 6 ? soilHi : Color.Lerp(soilLo, soilDeep, t);
                 int dither = rng.Next(-9, 10);
                 px[y * cols + i] = new Color(
-                    Microsoft.Xna.Framework.MathHelper.Clamp(c.R + dither, 0, 255),
-                    Microsoft.Xna.Framework.MathHelper.Clamp(c.G + dither, 0, 255),
-                    Microsoft.Xna.Framework.MathHelper.Clamp(c.B + dither, 0, 255));
+                    MathHelper.Clamp(c.R + dither, 0, 255),
+                    MathHelper.Clamp(c.G + dither, 0, 255),
+                    MathHelper.Clamp(c.B + dither, 0, 255));
             }
         }
         var tex = new Texture2D(GraphicsDevice, cols, th);
@@ -3587,7 +3587,7 @@ public partial class Game1 : Game
             if (x <= pts[i + 1].X)
             {
                 float t = (x - pts[i].X) / MathF.Max(1f, pts[i + 1].X - pts[i].X);
-                return Microsoft.Xna.Framework.MathHelper.Lerp(pts[i].Y, pts[i + 1].Y, t);
+                return MathHelper.Lerp(pts[i].Y, pts[i + 1].Y, t);
             }
         return pts[^1].Y;
     }
@@ -3609,14 +3609,14 @@ public partial class Game1 : Game
         var stone = Scale(baseColor, 1.38f);
         for (int x = 0; x < w; x++)
         {
-            int blend = 2 + (rng.Next(ShipHomeX) < 22 ? 1 : 0);
+            int blend = 2 + (rng.Next(100) < 22 ? 1 : 0);
             for (int k = 0; k < blend && k < h; k++)
                 px[k * w + x] = stone;
         }
         // Speckle noise below the band.
         for (int x = 0; x < w; x++)
             for (int y = 2; y < h; y++)
-                if (rng.Next(ShipHomeX) < 9)
+                if (rng.Next(100) < 9)
                     px[y * w + x] = Scale(px[y * w + x], rng.Next(2) == 0 ? 1.12f : 0.84f);
         // Round moss patches, about one per 90 pixels of width.
         for (int mx = 0; h > 6 && mx < w / 90; mx++)
@@ -3644,7 +3644,7 @@ public partial class Game1 : Game
         var rng = new Random(seed);
         var px = new Color[w * h];
         var ridge = Scale(baseColor, 0.45f);
-        var groove = Scale(baseColor, BootsSpeedMul);
+        var groove = Scale(baseColor, 1.3f);
         // Vertical plated ribs: each plate its own shade and width.
         bool[] seam = new bool[w];
         for (int x = 0; x < w;)
@@ -3663,7 +3663,7 @@ public partial class Game1 : Game
             int sx = x;
             for (int y = 0; y < h; y++)
             {
-                if (rng.Next(ShipHomeX) < 22) sx += rng.Next(2) == 0 ? -1 : 1;
+                if (rng.Next(100) < 22) sx += rng.Next(2) == 0 ? -1 : 1;
                 sx = Math.Clamp(sx, 1, w - 1);
                 px[y * w + sx] = ridge;          // rib centre runs wavy, down
                 px[y * w + sx - 1] = groove;     // groove beside it
@@ -3672,11 +3672,11 @@ public partial class Game1 : Game
         // Horizontal weld seams across the plates.
         for (int i = 0; i < w * h / 1400; i++)
         {
-            int ry = rng.Next(w);
-            int ry2 = rng.Next(h);
+            int rx = rng.Next(w);
+            int ry = rng.Next(h);
             int rl = rng.Next(3, 9);
-            for (int k = 0; k < rl && ry + k < w; k++)
-                px[ry2 * w + ry + k] = ridge;
+            for (int k = 0; k < rl && rx + k < w; k++)
+                px[ry * w + rx + k] = ridge;
         }
         // Light and dark flecks.
         for (int i = 0; i < w * h / 14; i++)
@@ -3692,9 +3692,9 @@ public partial class Game1 : Game
 
     static Color Scale(Color c, float f)
     {
-        return new Color((int)Microsoft.Xna.Framework.MathHelper.Clamp(c.R * f, 0, 255),
-                         (int)Microsoft.Xna.Framework.MathHelper.Clamp(c.G * f, 0, 255),
-                         (int)Microsoft.Xna.Framework.MathHelper.Clamp(c.B * f, 0, 255));
+        return new Color((int)MathHelper.Clamp(c.R * f, 0, 255),
+                         (int)MathHelper.Clamp(c.G * f, 0, 255),
+                         (int)MathHelper.Clamp(c.B * f, 0, 255));
     }
 
     // ------------------------------------------------------------ planet cinematic
@@ -3704,7 +3704,7 @@ public partial class Game1 : Game
         switch (_planetPhase)
         {
             case PlanetPhase.Descending:                        // ship comes down
-                _ship.Y += 360f * dt;
+                _ship.Y += ShipDropSpeed * dt;
                 if (_ship.Y >= _shipLandedY) { _ship.Y = _shipLandedY; _planetPhase = PlanetPhase.Blinking; _phaseTimer = 0f; }
                 _hero.Set(HeroSprite.State.Idle);
                 _hero.SetAim(HeroSprite.AimPose.Level); break;
@@ -3714,13 +3714,13 @@ public partial class Game1 : Game
                 if (_phaseTimer >= ArriveBlinkTime) { _planetPhase = PlanetPhase.Active; _invulnTimer = 0.6f; _beingCrushed = false; }
                 break;
             case PlanetPhase.Boarding:                          // run aboard
-                float targetX = _ship.X + DebuffY;
+                float targetX = _ship.X + ShipW / 2f;
                 float sign = MathF.Sign(targetX - (_player.X + _player.W / 2f));
                 if (sign != 0) _facing = (int)sign;
-                _player.X += sign * 170f * dt;
+                _player.X += sign * BoardWalkSpeed * dt;
                 _hero.Set(HeroSprite.State.Run);
                 _hero.SetAim(HeroSprite.AimPose.Level);
-                if (MathF.Abs(targetX - (_player.X + _player.W / 2f)) <= 170f * dt + 2f)
+                if (MathF.Abs(targetX - (_player.X + _player.W / 2f)) <= BoardWalkSpeed * dt + 2f)
                 {
                     _player.X = targetX - _player.W / 2f;
                     _planetPhase = PlanetPhase.Liftoff; _phaseTimer = 0f;
@@ -3746,16 +3746,16 @@ public partial class Game1 : Game
     // The death cinematic's key beats, in seconds. Shared by update and draw.
     const float DeathCenter = 0.7f;                              // hero reaches the centre
     float TCenter => DeathCenter;
-    float TBoom => TCenter + 0.35f;                              // detonation fades
-    float TWhite => TBoom + 0.5f;                                // the white void comes up
+    float TBoom => TCenter + DeathBoom;                              // detonation fades
+    float TWhite => TBoom + DeathWhite;                                // the white void comes up
 
     void UpdateDeath(float dt, KeyboardState kb, KeyboardState prev)
     {
         _deathTimer += dt;
 
         // The hero glides in from where he fell, settling at the screen centre.
-        Vector2 deathC = new Vector2(400f - _player.W / 2f, 240f - _player.H / 2f);
-        float d = MathHelper.Clamp(_deathTimer / 0.7f, 0f, 1f);
+        Vector2 deathC = new Vector2(Width / 2f - _player.W / 2f, Height / 2f - _player.H / 2f);
+        float d = MathHelper.Clamp(_deathTimer / DeathSlide, 0f, 1f);
         d = d * d * (3f - 2f * d);
         _deathHeroScreen = Vector2.Lerp(_deathHeroFrom, deathC, d);
 
@@ -3783,7 +3783,7 @@ public partial class Game1 : Game
     bool PlayerNearShip()
     {
         if (!_shipPresent) return false;
-        RectF shipRect = new RectF(_ship.X - 60, _ship.Y - 40, _ship.W + 200, _ship.H + BoulderFloorMargin);
+        RectF shipRect = new RectF(_ship.X - 60, _ship.Y - 40, _ship.W + 200, _ship.H + 80);
         return _player.Intersects(shipRect);
     }
 
@@ -3822,17 +3822,17 @@ public partial class Game1 : Game
     // ------------------------------------------------------------------ combat
 
     // The Reacher: shots travel further.
-    float RangeMul() => _pilot.EquippedGun == Good.GunReacher ? 1.5f : 1f;
+    float RangeMul() => _pilot.EquippedGun == Good.GunReacher ? ReacherRangeMul : 1f;
 
     // The Oucher: every hit your shots land counts for two.
-    int ShotDamage() => _pilot.EquippedGun == Good.GunOucher ? 2 : 1;
+    int ShotDamage() => _pilot.EquippedGun == Good.GunOucher ? OucherDamage : BulletDamage;
 
     // Where a shot appears: level or upward, just past the edge of the hero's box along
     // the aim, plus the barrel's length; aimed down, 14 out from the body's centre.
     Vector2 BarrelTip()
     {
         Vector2 center = new Vector2(_player.X + _player.W / 2f, _player.Y + _player.H / 2f);
-        if (_aim.Y > 0.2f) return center + _aim * 14f;
+        if (_aim.Y > 0.2f) return center + _aim * DownBarrelReach;
         return EdgeFromCenter(center, _aim, _player.W / 2f, _player.H / 2f) + _aim * BarrelLength;
     }
 
@@ -3877,11 +3877,11 @@ public partial class Game1 : Game
 
         // A faint pulsing glow behind the flames.
         float glow = 0.12f + 0.05f * MathF.Sin(_clock * 7f);
-        new RectF(cx - CreeperDirMax, bottom - ScorcherW, 30f, ScorcherW)
+        new RectF(cx - 15f, bottom - 34f, 30f, 34f)
             .Draw(_spriteBatch, _pixel, (flash ? Color.White : new Color(255, 120, 40)) * glow);
 
         // Three flame spikes, each with a brighter core.
-        foreach (var a in new[] { (8f, 5f, 20f, 0f), (0f, 5.2f, 14f, BossHopCadence), (-8f, 4.6f, ShakeMag, 3.1f) })
+        foreach (var a in new[] { (8f, 5f, 20f, 0f), (0f, 5.2f, 14f, 1.7f), (-8f, 4.6f, 11f, 3.1f) })
         {
             float w = cx + a.Item1 * facing;
             float ih = a.Item3 * (0.82f + 0.18f * MathF.Sin(_clock * 9f + a.Item4));
@@ -3890,22 +3890,22 @@ public partial class Game1 : Game
         }
 
         // The tongue band, dark to bright.
-        RectF tongue = new RectF(cx - ShakeMag, bandTop, 22, ShakeMag);
+        RectF tongue = new RectF(cx - 11, bandTop, 22, 11);
         tongue.Draw(_spriteBatch, _pixel, hot);
         tongue = new RectF(cx - 10, bandTop + 2, 20, 6);
         tongue.Draw(_spriteBatch, _pixel, ember);
-        tongue = new RectF(cx - 9, bandTop + 4, BarrelLength, 2);
+        tongue = new RectF(cx - 9, bandTop + 4, 18, 2);
         tongue.Draw(_spriteBatch, _pixel, mid);
 
         // Two glints near the bottom, one each side of the centre line.
         if (!flash)
         {
-            float nosY = bandTop + ScorcherIntervalMin;
+            float nosY = bandTop + 3.5f;
             float centreX = cx + facing * 2;
             foreach (float nx in new[] { -3.5f, 3f })
             {
                 new RectF(centreX + nx - 1.5f, nosY, 3f, 4f).Draw(_spriteBatch, _pixel, new Color(30, 8, 4));
-                new RectF(centreX + nx - 0.5f + facing * 0.5f, nosY + 0.5f, ArriveBlinkTime, 1.5f)
+                new RectF(centreX + nx - 0.5f + facing * 0.5f, nosY + 0.5f, 1.2f, 1.5f)
                     .Draw(_spriteBatch, _pixel, new Color(255, 210, 120));
             }
         }
@@ -3925,7 +3925,7 @@ public partial class Game1 : Game
         float bx = cx - sign * 12f;
         for (int m = -1; m <= 1; m++)
         {
-            float tl = 14f + 5 * MathF.Sin(_clock * HealthTickH + m * BootsSpeedMul);
+            float tl = 14f + 5 * MathF.Sin(_clock * 16f + m * 1.3f);
             Vector2 to = new Vector2(bx, cy + m * 4), d = new Vector2(-sign, m * 0.35f);
             d.Normalize();
             DrawLine(to, d, tl, 4.5f, mane);
@@ -3935,13 +3935,13 @@ public partial class Game1 : Game
         // Body.
         RectF r = new RectF(cx - 13, cy - 2, 26, 4);
         r.Draw(_spriteBatch, _pixel, hide);
-        r = new RectF(cx - 9, cy - 4, BarrelLength, 8);
+        r = new RectF(cx - 9, cy - 4, 18, 8);
         r.Draw(_spriteBatch, _pixel, hide);
         r = new RectF(cx - 5, cy - 3, 10, 6);
         r.Draw(_spriteBatch, _pixel, core);                                // the brisket, ember lit
 
         // Head at the front, with a glowing eye socket and the eye itself.
-        float hx = cx + sign * ShakeMag;
+        float hx = cx + sign * 11f;
         r = new RectF(hx - 3, cy - 5, 6, 7);
         r.Draw(_spriteBatch, _pixel, hide);                                // head
         r = new RectF(sign > 0 ? hx + 2 : hx - 6, cy - 3, 4, 2);
@@ -3957,7 +3957,7 @@ public partial class Game1 : Game
         Vector2 at = new Vector2(cx - sign * 1f, cy - 2);
         Vector2 to2 = new Vector2(cx - sign * 9f, cy - 9 + wob * 6);
         Vector2 d2 = to2 - at; float len = d2.Length();
-        if (len > CoyoteTime) d2 /= len;
+        if (len > 0.1f) d2 /= len;
         DrawLine(at, d2, len, 5f, mane);
         DrawLine(at, d2, len * 0.7f, 2.4f, core);
     }
@@ -3983,24 +3983,24 @@ public partial class Game1 : Game
             float y = bottom - t * r.H;
             float sway = MathF.Sin(t * 5.5f - _clock * 5f) * (8f + 10f * t);
             float x = cxL + sway;
-            float s = MathHelper.Lerp(CreeperDirMax, 8f, t);
+            float s = MathHelper.Lerp(15f, 8f, t);
             new RectF(x - s, y - s, s * 2, s * 2).Draw(_spriteBatch, _pixel, hide);
-            new RectF(x - s * 0.55f, y - s * 0.55f, s * BossPopIntervalMin, s * BossPopIntervalMin).Draw(_spriteBatch, _pixel, mane);
+            new RectF(x - s * 0.55f, y - s * 0.55f, s * 1.1f, s * 1.1f).Draw(_spriteBatch, _pixel, mane);
             if (i == segs) { headX = x; headY = y; }
         }
         // Head.
         float hs = 13f;
         new RectF(headX - hs, headY - hs, hs * 2, hs * 2).Draw(_spriteBatch, _pixel, hide);
-        new RectF(headX - hs * 0.55f, headY - hs * 0.55f, hs * BossPopIntervalMin, hs * BossPopIntervalMin).Draw(_spriteBatch, _pixel, mane);
+        new RectF(headX - hs * 0.55f, headY - hs * 0.55f, hs * 1.1f, hs * 1.1f).Draw(_spriteBatch, _pixel, mane);
         new RectF(sign > 0 ? headX + hs - 3 : headX - hs - 6, headY - 3, 9, 6).Draw(_spriteBatch, _pixel, hide); // tongue
         if (!flash)
             new RectF(headX + sign * 5 - 1, headY - 5, 2.6f, 2.6f).Draw(_spriteBatch, _pixel, new Color(255, 245, 210)); // bright eye
         // Three flame sparks leaping from the jaw, fanning up.
         for (int k = -1; k <= 1; k++)
         {
-            float tl = 12f + 5 * MathF.Sin(_clock * CreeperDirMax + k * HighJumpMul);
+            float tl = 12f + 5 * MathF.Sin(_clock * 15f + k * 1.4f);
             Vector2 start = new Vector2(headX + k * 5, headY - hs);
-            Vector2 dir = new Vector2(k * DoorOpenTime, -1f); dir.Normalize();
+            Vector2 dir = new Vector2(k * 0.3f, -1f); dir.Normalize();
             DrawLine(start, dir, tl, 4f, mane);
             DrawLine(start, dir, tl * 0.6f, 2f, core);
         }
@@ -4023,10 +4023,10 @@ public partial class Game1 : Game
         if (_spiderFeet != null && _spiderStage == SpiderStage.DarkFight && !_spiderMoving)
         {
             Vector2 hip = new Vector2(cxS, cyS);
-            for (int k = 0; k < 7; k++)
+            for (int k = 0; k < FireSpiderLegs; k++)
             {
                 float a = LegAngle(k);
-                Vector2 knee = hip + new Vector2(MathF.Cos(a), MathF.Sin(a)) * HealthTickH;
+                Vector2 knee = hip + new Vector2(MathF.Cos(a), MathF.Sin(a)) * 16f;
                 Vector2 foot = _spiderFeet[k];
                 Vector2 mid0 = (knee + foot) * 0.5f;
                 Vector2 knee2 = new Vector2(mid0.X, mid0.Y - 26f);
@@ -4036,31 +4036,31 @@ public partial class Game1 : Game
         else
         {
             float floor = e.SnakeBaseY;                    // the floor he's coming out of
-            for (int k = 0; k < 7; k++)
+            for (int k = 0; k < FireSpiderLegs; k++)
             {
                 float ang = MathHelper.Lerp(2.75f, 0.39f, k / 6f);   // fanning out across the underside
-                float dist = 190f * rise;
-                Vector2 start = new Vector2(cxS + MathF.Cos(ang) * BarrelLength, cyS);
+                float dist = FireSpiderLegLen * rise;
+                Vector2 start = new Vector2(cxS + MathF.Cos(ang) * 18f, cyS);
                 Vector2 end = new Vector2(cxS + MathF.Cos(ang) * dist, MathF.Min(floor, cyS + MathF.Sin(ang) * dist * 0.6f));
-                DrawEmberRope(start, end, k * BossWanderMin, ember, mid);
+                DrawEmberRope(start, end, k * 0.8f, ember, mid);
             }
         }
         float bw = r.W * 0.42f, bh = r.H * 0.5f;
         new RectF(cxS - bw, cyS - bh, bw * 2, bh * 2).Draw(_spriteBatch, _pixel, ember);
-        new RectF(cxS - bw * 0.6f, cyS - bh * 0.6f, bw * ArriveBlinkTime, bh * ArriveBlinkTime).Draw(_spriteBatch, _pixel, mid);
-        new RectF(cxS - bw * 0.28f, cyS - bh * DoorOpenTime, bw * 0.56f, bh * 0.6f).Draw(_spriteBatch, _pixel, core);
+        new RectF(cxS - bw * 0.6f, cyS - bh * 0.6f, bw * 1.2f, bh * 1.2f).Draw(_spriteBatch, _pixel, mid);
+        new RectF(cxS - bw * 0.28f, cyS - bh * 0.3f, bw * 0.56f, bh * 0.6f).Draw(_spriteBatch, _pixel, core);
         if (!flash)
         {
             float fx = e.VelocityX >= 0 ? 1 : -1;
-            new RectF(cxS + fx * bw * DoorOpenTime - 3, cyS - 7, 5, 5).Draw(_spriteBatch, _pixel, new Color(255, 245, 210));
+            new RectF(cxS + fx * bw * 0.3f - 3, cyS - 7, 5, 5).Draw(_spriteBatch, _pixel, new Color(255, 245, 210));
             new RectF(cxS + fx * bw * 0.62f - 3, cyS - 5, 4, 4).Draw(_spriteBatch, _pixel, new Color(255, 245, 210));
         }
         // Flicker sparks over the body.
         for (int k = -1; k <= 1; k++)
         {
-            float tl = 12f + 5 * MathF.Sin(_clock * CreeperDirMax + k * HighJumpMul);
+            float tl = 12f + 5 * MathF.Sin(_clock * 15f + k * 1.4f);
             Vector2 start = new Vector2(cxS + k * 10, cyS - bh);
-            Vector2 dir = new Vector2(k * DoorOpenTime, -1f); dir.Normalize();
+            Vector2 dir = new Vector2(k * 0.3f, -1f); dir.Normalize();
             DrawLine(start, dir, tl, 4f, mid);
             DrawLine(start, dir, tl * 0.6f, 2f, core);
         }
@@ -4081,16 +4081,16 @@ public partial class Game1 : Game
             float t = (float)i / segs;
             float sway = MathF.Sin(t * 5.5f - _clock * 5f + phase) * (8f + 10f * t);
             Vector2 p = from + along * (len * t) + across * sway;
-            float s = MathHelper.Lerp(CreeperDirMax, 8f, t);
+            float s = MathHelper.Lerp(15f, 8f, t);
             new RectF(p.X - s, p.Y - s, s * 2, s * 2).Draw(_spriteBatch, _pixel, ember);
-            new RectF(p.X - s * 0.55f, p.Y - s * 0.55f, s * BossPopIntervalMin, s * BossPopIntervalMin).Draw(_spriteBatch, _pixel, mid);
+            new RectF(p.X - s * 0.55f, p.Y - s * 0.55f, s * 1.1f, s * 1.1f).Draw(_spriteBatch, _pixel, mid);
         }
     }
 
     // A planted fire leg: hip to knee, then knee to foot, tapering, with a coal at the foot.
     void DrawSpiderLeg(Vector2 hip, Vector2 knee, Vector2 foot, Color ember, Color mid)
     {
-        DrawLegSeg(hip, knee, CreeperDirMax, 10f, ember, mid);
+        DrawLegSeg(hip, knee, 15f, 10f, ember, mid);
         DrawLegSeg(knee, foot, 10f, 5f, ember, mid);
         new RectF(foot.X - 4, foot.Y - 3, 8, 6).Draw(_spriteBatch, _pixel, ember);
     }
@@ -4105,7 +4105,7 @@ public partial class Game1 : Game
             Vector2 p = Vector2.Lerp(a, b, t);
             float s = MathHelper.Lerp(r0, r1, t);
             new RectF(p.X - s, p.Y - s, s * 2, s * 2).Draw(_spriteBatch, _pixel, ember);
-            new RectF(p.X - s * 0.55f, p.Y - s * 0.55f, s * BossPopIntervalMin, s * BossPopIntervalMin).Draw(_spriteBatch, _pixel, mid);
+            new RectF(p.X - s * 0.55f, p.Y - s * 0.55f, s * 1.1f, s * 1.1f).Draw(_spriteBatch, _pixel, mid);
         }
     }
 
@@ -4116,15 +4116,15 @@ public partial class Game1 : Game
         foreach (var p in _wallPipes)
         {
             float baseX = p.Dir > 0 ? 0 : RoomW;
-            float px = p.Dir > 0 ? baseX : baseX - PipeLen, py = p.Y - 21;
-            new RectF(px, py, PipeLen, 42).Draw(_spriteBatch, _pixel, new Color(120, 126, 134));
+            float px = p.Dir > 0 ? baseX : baseX - PipeLen, py = p.Y - PipeH / 2f;
+            new RectF(px, py, PipeLen, PipeH).Draw(_spriteBatch, _pixel, new Color(120, 126, 134));
             new RectF(px, py, PipeLen, 6).Draw(_spriteBatch, _pixel, new Color(182, 190, 200));
-            new RectF(px, py + 42 - 8, PipeLen, 8).Draw(_spriteBatch, _pixel, new Color(70, 74, 82));
+            new RectF(px, py + PipeH - 8, PipeLen, 8).Draw(_spriteBatch, _pixel, new Color(70, 74, 82));
             new RectF(px, p.Y - 2, PipeLen, 3).Draw(_spriteBatch, _pixel, new Color(210, 218, 228));
             float tx = baseX + p.Dir * PipeLen;
             new RectF(p.Dir > 0 ? tx - 6 : tx, py - 3, 6, 48).Draw(_spriteBatch, _pixel, new Color(150, 158, 168));
             float hx = p.Dir > 0 ? tx - 8 : tx + 2;
-            new RectF(hx, p.Y - 13, 6, 26).Draw(_spriteBatch, _pixel, new Color(22, 18, 24));
+            new RectF(hx, p.Y - PipeBore / 2f, 6, PipeBore).Draw(_spriteBatch, _pixel, new Color(22, 18, 24));
             new RectF(hx, p.Y - 3, 6, 6).Draw(_spriteBatch, _pixel, new Color(210, 84, 30) * (0.35f + 0.2f * MathF.Sin(_clock * 4f + p.Y)));
         }
     }
@@ -4134,14 +4134,14 @@ public partial class Game1 : Game
     {
         foreach (var d in _fireDroppers)
         {
-            float px = d.X - 21, py = 0, w = 42;
-            new RectF(px, py, w, 46).Draw(_spriteBatch, _pixel, new Color(120, 126, 134));
-            new RectF(px, py, 6, 46).Draw(_spriteBatch, _pixel, new Color(182, 190, 200));
-            new RectF(px + w - 8, py, 8, 46).Draw(_spriteBatch, _pixel, new Color(70, 74, 82));
-            new RectF(d.X - 1.5f, py, 3, 46).Draw(_spriteBatch, _pixel, new Color(210, 218, 228));    // the glint
-            new RectF(px - 3, py + 46 - 6, w + 6, 6).Draw(_spriteBatch, _pixel, new Color(150, 158, 168));
-            new RectF(d.X - 12, py + 46 - 8, 24, 8).Draw(_spriteBatch, _pixel, new Color(22, 18, 24));
-            new RectF(d.X - 12, py + 46 - 6, 24, 4).Draw(_spriteBatch, _pixel, new Color(210, 84, 30) * (0.35f + 0.2f * MathF.Sin(_clock * 4f + d.X)));
+            float px = d.X - DropperGirth / 2f, py = 0, w = DropperGirth;
+            new RectF(px, py, w, DropperDrop).Draw(_spriteBatch, _pixel, new Color(120, 126, 134));
+            new RectF(px, py, 6, DropperDrop).Draw(_spriteBatch, _pixel, new Color(182, 190, 200));
+            new RectF(px + w - 8, py, 8, DropperDrop).Draw(_spriteBatch, _pixel, new Color(70, 74, 82));
+            new RectF(d.X - 1.5f, py, 3, DropperDrop).Draw(_spriteBatch, _pixel, new Color(210, 218, 228));    // the glint
+            new RectF(px - 3, py + DropperDrop - 6, w + 6, 6).Draw(_spriteBatch, _pixel, new Color(150, 158, 168));
+            new RectF(d.X - DropperBore / 2f, py + DropperDrop - 8, DropperBore, 8).Draw(_spriteBatch, _pixel, new Color(22, 18, 24));
+            new RectF(d.X - DropperBore / 2f, py + DropperDrop - 6, DropperBore, 4).Draw(_spriteBatch, _pixel, new Color(210, 84, 30) * (0.35f + 0.2f * MathF.Sin(_clock * 4f + d.X)));
         }
     }
 
@@ -4152,16 +4152,16 @@ public partial class Game1 : Game
         foreach (var b in _fireBoulders)
         {
             RectF r = b.Rect;
-            float open = FireVentActiveTime + 0.15f * MathF.Sin(_clock * 20f + b.Spin);
-            new RectF(r.X - 4, r.Y - 4, r.W + 8, r.H + 8).Draw(_spriteBatch, _pixel, new Color(255, 90, 25) * (BossColumnDropTime * open));
+            float open = 0.85f + 0.15f * MathF.Sin(_clock * 20f + b.Spin);
+            new RectF(r.X - 4, r.Y - 4, r.W + 8, r.H + 8).Draw(_spriteBatch, _pixel, new Color(255, 90, 25) * (0.4f * open));
             r.Draw(_spriteBatch, _pixel, new Color(230, 70, 25));
-            new RectF(r.X + 3, r.Y + 3, r.W - 6, r.H - 6).Draw(_spriteBatch, _pixel, new Color(255, 150, SlimeBossHits) * open);
+            new RectF(r.X + 3, r.Y + 3, r.W - 6, r.H - 6).Draw(_spriteBatch, _pixel, new Color(255, 150, 45) * open);
             new RectF(r.X + 7, r.Y + 7, r.W - 14, r.H - 14).Draw(_spriteBatch, _pixel, new Color(255, 236, 190));
             for (int i = 0; i < 2; i++)
             {
                 float sp = b.Spin + i * MathF.PI;
                 float px = r.X + r.W / 2f + MathF.Cos(sp) * (r.W * 0.28f), py = r.Y + r.H / 2f + MathF.Sin(sp) * (r.H * 0.28f);
-                new RectF(px - ReceivedMsgTime, py - ReceivedMsgTime, 5, 5).Draw(_spriteBatch, _pixel, new Color(120, 36, 18));
+                new RectF(px - 2.5f, py - 2.5f, 5, 5).Draw(_spriteBatch, _pixel, new Color(120, 36, 18));
             }
         }
         foreach (var p in _boulderPoofs)
@@ -4182,12 +4182,12 @@ public partial class Game1 : Game
         float lw = pw / licks;
         for (int i = 0; i < licks; i++)
         {
-            float ph2 = _clock * 9f + i * BossHopCadence;
+            float ph2 = _clock * 9f + i * 1.7f;
             float hw = (0.5f + 0.5f * MathF.Sin(ph2)) * 4f;
             new RectF(cx + i * lw + hw * 0.5f, top, lw - hw, ph).Draw(_spriteBatch, _pixel, new Color(225, 78, 24));
         }
-        float open = FireVentActiveTime + 0.15f * MathF.Sin(_clock * 13f);
-        new RectF(cx + pw * 0.26f, top, pw * 0.48f, ph).Draw(_spriteBatch, _pixel, new Color(255, 150, SlimeBossHits) * open);
+        float open = 0.85f + 0.15f * MathF.Sin(_clock * 13f);
+        new RectF(cx + pw * 0.26f, top, pw * 0.48f, ph).Draw(_spriteBatch, _pixel, new Color(255, 150, 45) * open);
         new RectF(cx + pw * 0.42f, top, pw * 0.16f, ph).Draw(_spriteBatch, _pixel, new Color(255, 238, 195));
     }
 
@@ -4199,12 +4199,12 @@ public partial class Game1 : Game
         {
             var (ax, ay) = ClingAnchors[i];
             float face = _facing < 0 ? 1f - ax : ax;
-            float jx = MathF.Sin(_clock * 6f + i * BossHopCadence) * 1.5f;    // a little jitter
+            float jx = MathF.Sin(_clock * 6f + i * 1.7f) * 1.5f;    // a little jitter
             float jy = MathF.Cos(_clock * 5f + i * 2.3f) * 1.5f;
             // At the anchor on the hero's box.
             float sx = _player.X + face * _player.W + jx;
             float sy = _player.Y + ay * _player.H + jy;
-            RectF b = new RectF(sx - ScorcherIntervalMin, sy - ScorcherIntervalMin, 7, 7);
+            RectF b = new RectF(sx - 3.5f, sy - 3.5f, 7, 7);
             b.Draw(_spriteBatch, _pixel, new Color(20, 24, 30));
             new RectF(b.X + 2, b.Y + 2, b.W - 4, b.H - 4).Draw(_spriteBatch, _pixel, new Color(70, 200, 90));
         }
@@ -4214,8 +4214,8 @@ public partial class Game1 : Game
     // wiggling slime inside.
     void DrawSlimeDebuff()
     {
-        float x = 14f;
-        float y = DebuffY, size = 20f;
+        float x = HudX;
+        float y = DebuffY, size = DebuffSize;
         new RectF(x, y, size, size).Draw(_spriteBatch, _pixel, GooColor * 0.22f);
         float pulse = 0.22f + 0.6f * (0.5f + 0.5f * MathF.Sin(_clock * 3.2f));
         Color goo = GooSurface * pulse;
@@ -4238,7 +4238,7 @@ public partial class Game1 : Game
         {
             float t = r / (rows - 1f);                        // 0 = base .. 1 = cap
             float shift = lean * t;
-            Color c = Color.Lerp(GooColor, GooSurface, t * BossWanderMin);
+            Color c = Color.Lerp(GooColor, GooSurface, t * 0.8f);
             new RectF(cx + shift - hs[r], baseY - r, hs[r] * 2, 1).Draw(_spriteBatch, _pixel, c);
         }
         // inset rim below the base + dark eyes
@@ -4271,9 +4271,9 @@ public partial class Game1 : Game
         }
         Bone(cx - 4, gy - 3, cx + 24, gy - 8, 4);            // spine bone
         Bone(cx + 2, gy - 9, cx + 26, gy - 2, 3);            // second rib
-        float hx = cx - BarrelLength, hy = gy - 14;          // skull at the barrel
-        new RectF(hx, hy, 14, ShakeMag).Draw(_spriteBatch, _pixel, bone);           // top
-        new RectF(hx + 2, hy + ShakeMag, 10, 3).Draw(_spriteBatch, _pixel, bone);   // jaw
+        float hx = cx - 18, hy = gy - 14;                    // the skull
+        new RectF(hx, hy, 14, 11).Draw(_spriteBatch, _pixel, bone);           // top
+        new RectF(hx + 2, hy + 11, 10, 3).Draw(_spriteBatch, _pixel, bone);   // jaw
         new RectF(hx + 2, hy + 4, 4, 4).Draw(_spriteBatch, _pixel, boneSh);  // eye socket
         new RectF(hx + 8, hy + 4, 4, 4).Draw(_spriteBatch, _pixel, boneSh);  // eye socket
     }
@@ -4290,11 +4290,11 @@ public partial class Game1 : Game
         foreach (PortalDef p in _room.Portals)
         {
             if (p.Edge == PortalEdge.None || p.IsPlaced) continue;
-            float target = Vector2.Distance(ppos, DoorCenter(p)) < 120f ? 1f : 0f;
+            float target = Vector2.Distance(ppos, DoorCenter(p)) < DoorOpenRadius ? 1f : 0f;
             _doorOpen.TryGetValue(p, out float o);
             o = target > o ? MathF.Min(target, o + rate) : MathF.Max(target, o - rate);
             _doorOpen[p] = o;
-            if (o >= 0.9f || p.Edge == PortalEdge.Top) continue;
+            if (o >= DoorSolidUntil || p.Edge == PortalEdge.Top) continue;
             RectF slab = DoorSlab(p);
             if (slab.Intersects(_player)) continue;   // never seal the hero in
             if (p.Edge == PortalEdge.Left || p.Edge == PortalEdge.Right) _doorWallsX.Add(slab);
@@ -4316,10 +4316,10 @@ public partial class Game1 : Game
 
     private RectF DoorSlab(PortalDef p) => p.Edge switch
     {
-        PortalEdge.Left => new RectF(0, p.At, 14, p.Size),
-        PortalEdge.Right => new RectF(RoomW - 14, p.At, 14, p.Size),
-        PortalEdge.Top => new RectF(p.At, 0, p.Size, 40),
-        _ => new RectF(p.At, RoomH - 40, p.Size, 40)
+        PortalEdge.Left => new RectF(0, p.At, DoorSlabT, p.Size),
+        PortalEdge.Right => new RectF(RoomW - DoorSlabT, p.At, DoorSlabT, p.Size),
+        PortalEdge.Top => new RectF(p.At, 0, p.Size, DoorFloorT),
+        _ => new RectF(p.At, RoomH - DoorFloorT, p.Size, DoorFloorT)
     };
 
     private void DrawIrisDoor(PortalDef p, float open)
@@ -4327,13 +4327,13 @@ public partial class Game1 : Game
         bool lr = p.Edge == PortalEdge.Left || p.Edge == PortalEdge.Right;
         float half = p.Size / 2f;
         float hy = half;                             // full semi-axis along the edge
-        float closeDepth = half * 0.2f;              // the closed seal sits inside the room, so the door reads entirely on-screen
+        float closeDepth = half * DoorFlatten;              // the closed seal sits inside the room, so the door reads entirely on-screen
         float depth = lr ? closeDepth : hy;          // horizontal half-extent
         float along = lr ? hy : closeDepth;          // vertical half-extent
         float cx = p.Edge switch { PortalEdge.Left => depth, PortalEdge.Right => RoomW - depth, _ => p.At + half };
         float cy = p.Edge switch { PortalEdge.Top => along, PortalEdge.Bottom => RoomH - along, _ => p.At + half };
         Color housing = Scale(_platformColor, 0.55f);
-        Color petal = Color.Lerp(_platformColor, Color.White, DoorOpenTime);
+        Color petal = Color.Lerp(_platformColor, Color.White, 0.3f);
         Color petalRim = Color.Lerp(_platformColor, Color.White, 0.6f);
         Color blade = Scale(petal, 0.45f);
         Color pupil = Scale(_background, 0.35f);
@@ -4348,7 +4348,7 @@ public partial class Game1 : Game
 
         // 7 blades from the pupil's rim to the seal; they twist as the door closes
         int blades = 7;
-        float rot = (1f - open) * (MathF.PI / 7f) * HighJumpMul;
+        float rot = (1f - open) * (MathF.PI / 7f) * 1.4f;
         for (int i = 0; i < blades; i++)
         {
             float ang = i * (MathF.PI * 2f / blades) + rot;
@@ -4369,7 +4369,7 @@ public partial class Game1 : Game
         {
             float v = ((y + 0.5f - cy) / ry);
             if (v < -1f || v > 1f) continue;
-            float half = rx * MathF.Sqrt(System.Math.Max(0f, 1f - v * v));
+            float half = rx * MathF.Sqrt(Math.Max(0f, 1f - v * v));
             new RectF(cx - half, y, half * 2f, 1).Draw(_spriteBatch, _pixel, col);
         }
     }
@@ -4386,8 +4386,6 @@ public partial class Game1 : Game
 
     private bool JustPressed(KeyboardState now, Keys key) => now.IsKeyDown(key) && _prevKeyboard.IsKeyUp(key);
     private bool JustReleased(KeyboardState now, Keys key) => now.IsKeyUp(key) && _prevKeyboard.IsKeyDown(key);
-
-    // ================= detailed challenge =================
 
     // The hero's ship is solid only while it is present on the planet during the active phase.
     private bool ShipSolid() => _shipPresent && _scene == Scene.Planet && _planetPhase == PlanetPhase.Active;
@@ -4431,7 +4429,7 @@ public partial class Game1 : Game
     // Grounded = standing on top of any of the room's surfaces.
     private bool IsOnGround()
     {
-        return Collision.IsGrounded(_player, BuildSurfaces(Solid.MoveY), RoomH, 20f);
+        return Collision.IsGrounded(_player, BuildSurfaces(Solid.MoveY), RoomH, LandStep);
     }
 
     // Whether a single point has a standable surface to keep going onto: the room floor, any solid
@@ -4444,14 +4442,14 @@ public partial class Game1 : Game
         var moving = SolidRects(Solid.MoveY);
         foreach (RectF s in moving) if (p.Intersects(s)) return true;
         foreach (LandMass land in _lands)
-            if (!land.Ceiling && x >= land.X && x <= land.X + land.W && land.SurfaceAt(x) <= y + 20f) return true;
+            if (!land.Ceiling && x >= land.X && x <= land.X + land.W && land.SurfaceAt(x) <= y + LandStep) return true;
         return false;
     }
 
     // Whether there's a walkable floor directly ahead (a small step off the feet) for an enemy walking.
     private bool GroundAhead(Enemy e)
     {
-        float ax = e.VelocityX >= 0 ? e.Rect.Right + 4f : e.Rect.X - 4f;         // patch just past the leading edge
+        float ax = e.VelocityX >= 0 ? e.Rect.Right + EnemyLedgeProbe : e.Rect.X - EnemyLedgeProbe;         // patch just past the leading edge
         return HasSupportAt(ax, e.Rect.Bottom + 2f);                             // no floor => it stops (turns around)
     }
 
@@ -4460,7 +4458,7 @@ public partial class Game1 : Game
     private void UpdateFlicker(Enemy e, float dt)
     {
         if (e.ShootCooldown > 0) e.ShootCooldown -= dt;
-        e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+        e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
         MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
 
         if (e.Stare)                                                             // turret: only turns to face the player
@@ -4471,20 +4469,20 @@ public partial class Game1 : Game
         }
 
         float dir = e.VelocityX >= 0 ? 1f : -1f;
-        e.VelocityX = dir * 46f;
+        e.VelocityX = dir * FlickerSpeed;
         bool blocked = MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt);
-        if (blocked || AtPatrolEdge(e, dir)) { dir = -dir; e.VelocityX = dir * 46f; }
+        if (blocked || AtPatrolEdge(e, dir)) { dir = -dir; e.VelocityX = dir * FlickerSpeed; }
 
         if (e.ShootCooldown <= 0)                                                // shoots at the player when he is in front and in range
         {
             float ecx = e.Rect.X + e.Rect.W / 2f, ecy = e.Rect.Y + e.Rect.H / 2f;
             float pcx = _player.X + _player.W / 2f, pcy = _player.Y + _player.H / 2f;
             float dx = pcx - ecx, dy = pcy - ecy;
-            if (MathF.Abs(dx) > 6f && MathF.Sign(dx) == (int)dir && dx * dx + dy * dy <= 40000f)
+            if (MathF.Abs(dx) > 6f && MathF.Sign(dx) == (int)dir && dx * dx + dy * dy <= FlickerSightRange * FlickerSightRange)
             {
                 float fx = ecx + dir * (e.Rect.W / 2f + 4f);
-                ShootFireball(fx, ecy - 2f, pcx - fx, pcy - (ecy - 2f), 360f);
-                e.ShootCooldown = 1.5f;
+                ShootFireball(fx, ecy - 2f, pcx - fx, pcy - (ecy - 2f), FlickerFireballRange);
+                e.ShootCooldown = FlickerShootCooldown;
             }
         }
     }
@@ -4493,7 +4491,7 @@ public partial class Game1 : Game
     // `dir` is +1 right / -1 left.
     private bool AtPatrolEdge(Enemy e, float dir)
     {
-        float leadEdge = (dir > 0 ? e.Rect.Right : e.Rect.X) + dir * 4f;         // probe x just past the leading side
+        float leadEdge = (dir > 0 ? e.Rect.Right : e.Rect.X) + dir * EnemyLedgeProbe;         // probe x just past the leading side
         if (e.RideMover is LandMass mass)
             return leadEdge < mass.X || leadEdge > mass.X + mass.W;
         if (e.RideMover is PlatMover pm)
@@ -4506,14 +4504,14 @@ public partial class Game1 : Game
 
     // ---------- fire snake ----------
 
-    private void ShootFireball(float x, float y, float dx, float dy, float range = 560f)
+    private void ShootFireball(float x, float y, float dx, float dy, float range = FireballRange)
     {
         Vector2 d = new(dx, dy);
         if (d.LengthSquared() < 1f) d = new Vector2(1f, 0f);
         d.Normalize();
         _fireballs.Add(new Fireball
         {
-            Rect = RectF.FromCenter(x, y, 10f, 10f),
+            Rect = RectF.FromCenter(x, y, FireballSize, FireballSize),
             Velocity = d * FireballSpeed,
             MaxRange = range
         });
@@ -4523,7 +4521,7 @@ public partial class Game1 : Game
     {
         // always faces the player
         if (e.HitFlash > 0) e.HitFlash -= dt;
-        float headX = e.Rect.X + 30f;
+        float headX = e.Rect.X + FireSnakeW / 2f;
         float pcx = _player.X + _player.W / 2f;
         e.VelocityX = pcx >= headX ? 1f : -1f;
 
@@ -4535,17 +4533,17 @@ public partial class Game1 : Game
                 if (e.SnakeTimer <= 0f)
                 {
                     e.SnakePhase = FireSnakePhase.Emerging;
-                    e.SnakeTimer = 0.55f;
+                    e.SnakeTimer = FireSnakeEmergeTime;
                 }
                 break;
             case FireSnakePhase.Emerging:
-                e.SnakeRise = 1f - MathHelper.Clamp(e.SnakeTimer / 0.55f, 0f, 1f);
+                e.SnakeRise = 1f - MathHelper.Clamp(e.SnakeTimer / FireSnakeEmergeTime, 0f, 1f);
                 if (e.SnakeTimer <= 0f)
                 {
                     e.SnakeRise = 1f;
                     e.SnakePhase = FireSnakePhase.Firing;
-                    e.SnakeShots = 3;
-                    e.SnakeTimer = 0.35f;
+                    e.SnakeShots = FireSnakeShots;
+                    e.SnakeTimer = FireSnakeFirstShotDelay;
                 }
                 break;
             case FireSnakePhase.Firing:
@@ -4561,9 +4559,9 @@ public partial class Game1 : Game
                     if (e.SnakeShots <= 0)
                     {
                         e.SnakePhase = FireSnakePhase.Waiting;
-                        e.SnakeTimer = 2f;
+                        e.SnakeTimer = FireSnakeWaitTime;
                     }
-                    else e.SnakeTimer = 0.6f;
+                    else e.SnakeTimer = FireSnakeShotInterval;
                 }
                 break;
             case FireSnakePhase.Waiting:
@@ -4571,22 +4569,22 @@ public partial class Game1 : Game
                 if (e.SnakeTimer <= 0f)
                 {
                     e.SnakePhase = FireSnakePhase.Submerging;
-                    e.SnakeTimer = 0.5f;
+                    e.SnakeTimer = FireSnakeSubmergeTime;
                 }
                 break;
             case FireSnakePhase.Submerging:
-                e.SnakeRise = MathHelper.Clamp(e.SnakeTimer / 0.5f, 0f, 1f);
+                e.SnakeRise = MathHelper.Clamp(e.SnakeTimer / FireSnakeSubmergeTime, 0f, 1f);
                 if (e.SnakeTimer <= 0f)
                 {
                     e.SnakeRise = 0f;
                     e.SnakePhase = FireSnakePhase.Submerged;
-                    e.SnakeTimer = 2.2f;
+                    e.SnakeTimer = FireSnakeSubmergedTime;
                 }
                 break;
         }
 
-        float headH = e.SnakeRise * 190f;
-        e.Rect = new RectF(e.Rect.X, e.SnakeBaseY - headH, 60f, headH);
+        float headH = e.SnakeRise * FireSnakeH;
+        e.Rect = new RectF(e.Rect.X, e.SnakeBaseY - headH, FireSnakeW, headH);
     }
 
     // ---------- car body: scorcher pipes ----------
@@ -4603,10 +4601,10 @@ public partial class Game1 : Game
             if (ws.Y.HasValue) y = ws.Y.Value;
             else
             {
-                float lo = 170f, hi = room.H - 220f;
+                float lo = PipeYTop, hi = room.H - PipeYBottomGap;
                 int tries = 0;
                 do { y = lo + (float)_rng.NextDouble() * (hi - lo); tries++; }
-                while (tries < 40 && ys.Exists(v => MathF.Abs(v - y) < BubbleScale));
+                while (tries < 40 && ys.Exists(v => MathF.Abs(v - y) < PipeMinSpacing));
             }
             ys.Add(y);
             _wallPipes.Add(new WallPipe { Y = y, Dir = d, Timer = 0.6f + (float)_rng.NextDouble() * ScorcherIntervalMax });
@@ -4619,8 +4617,8 @@ public partial class Game1 : Game
         {
             p.Timer -= dt;
             if (p.Timer > 0f) continue;
-            if (CountScorchers() < 4) SpawnScorcher(p);    // a full bench skips the emergence this round
-            p.Timer = ScorcherIntervalMin + (float)_rng.NextDouble() * 3f;
+            if (CountScorchers() < ScorcherCap) SpawnScorcher(p);    // a full bench skips the emergence this round
+            p.Timer = ScorcherIntervalMin + (float)_rng.NextDouble() * (ScorcherIntervalMax - ScorcherIntervalMin);
         }
     }
 
@@ -4637,9 +4635,9 @@ public partial class Game1 : Game
         _enemies.Add(new Enemy
         {
             Kind = EnemyKind.Scorcher,
-            Rect = RectF.FromCenter(spawnX, pipe.Y, ScorcherW, 20f),
-            VelocityX = pipe.Dir * 300f,
-            Health = 2,
+            Rect = RectF.FromCenter(spawnX, pipe.Y, ScorcherW, ScorcherH),
+            VelocityX = pipe.Dir * ScorcherSpeed,
+            Health = ScorcherHealth,
             State = EnemyState.Walking
         });
     }
@@ -4660,7 +4658,7 @@ public partial class Game1 : Game
         _fireBoulders.Clear();
         _boulderPoofs.Clear();
         foreach (FireDropperSpec fd in room.FireDroppers)
-            _fireDroppers.Add(new FireDropper { X = fd.X, Timer = ArriveBlinkTime + (float)_rng.NextDouble() * DropperIntervalMax });
+            _fireDroppers.Add(new FireDropper { X = fd.X, Timer = 1.2f + (float)_rng.NextDouble() * DropperIntervalMax });
     }
 
     private void UpdateFireDroppers(float dt)
@@ -4670,9 +4668,9 @@ public partial class Game1 : Game
             fd.Timer -= dt;
             if (fd.Timer <= 0f)
             {
-                if (_fireBoulders.Count < 3)
-                    _fireBoulders.Add(new FireBoulder { Rect = RectF.FromCenter(fd.X, 63f, 30f, 30f), VelY = 60f });
-                fd.Timer = DropperIntervalMin + (float)_rng.NextDouble() * 1.5f;
+                if (_fireBoulders.Count < FireBoulderCap)
+                    _fireBoulders.Add(new FireBoulder { Rect = RectF.FromCenter(fd.X, 63f, FireBoulderSize, FireBoulderSize), VelY = 60f });
+                fd.Timer = DropperIntervalMin + (float)_rng.NextDouble() * (DropperIntervalMax - DropperIntervalMin);
             }
         }
     }
@@ -4683,7 +4681,7 @@ public partial class Game1 : Game
     {
         _fireVents.Clear();
         foreach (FireVentSpec v in room.FireVents)
-            _fireVents.Add(new FireVent { X = v.X, Y = v.Y, Timer = BossWanderMin + (float)_rng.NextDouble() * FireVentIntervalMax });
+            _fireVents.Add(new FireVent { X = v.X, Y = v.Y, Timer = 0.8f + (float)_rng.NextDouble() * FireVentIntervalMax });
         // land-borne vents ride their land; the nozzle position is resolved from the land's
         // current surface every frame.
         for (int i = 0; i < room.Lands.Count && i < _lands.Count; i++)
@@ -4692,7 +4690,7 @@ public partial class Game1 : Game
             if (!ls.Vent) continue;
             LandMass land = _lands[i];
             float off = land.W / 2f;
-            _fireVents.Add(new FireVent { Ride = land, OffX = off, X = land.X + off, Y = land.SurfaceAt(land.X + off), Timer = BossWanderMin + (float)_rng.NextDouble() * FireVentIntervalMax });
+            _fireVents.Add(new FireVent { Ride = land, OffX = off, X = land.X + off, Y = land.SurfaceAt(land.X + off), Timer = 0.8f + (float)_rng.NextDouble() * FireVentIntervalMax });
         }
     }
 
@@ -4708,13 +4706,13 @@ public partial class Game1 : Game
             if (v.Active > 0f)
             {
                 v.Active -= dt;
-                RectF jet = new(v.X - 13f, v.Y - FireVentJetHeight, 26f, FireVentJetHeight);
+                RectF jet = new(v.X - FireVentWidth / 2f, v.Y - FireVentJetHeight, FireVentWidth, FireVentJetHeight);
                 if (_player.Intersects(jet) && _invulnTimer <= 0)
                 {
-                    _health--; _invulnTimer = 1f; _velocity.Y = -320f; _isJumping = false;
+                    _health -= FireVentDamage; _invulnTimer = InvulnTime; _velocity.Y = -KnockbackY; _isJumping = false;
                     if (_health <= 0) BeginDeath();
                 }
-                if (v.Active <= 0f) v.Timer = 2f + (float)_rng.NextDouble() * 1.5999999f;
+                if (v.Active <= 0f) v.Timer = FireVentIntervalMin + (float)_rng.NextDouble() * (FireVentIntervalMax - FireVentIntervalMin);
             }
             else if (v.Warn > 0f)
             {
@@ -4724,7 +4722,7 @@ public partial class Game1 : Game
             else
             {
                 v.Timer -= dt;
-                if (v.Timer <= 0f) v.Warn = 0.55f;
+                if (v.Timer <= 0f) v.Warn = FireVentWarnTime;
             }
         }
     }
@@ -4733,32 +4731,32 @@ public partial class Game1 : Game
     {
         int fl = 0;
         foreach (Enemy e in _enemies) if (e.Kind == EnemyKind.Flicker) fl++;
-        if (fl >= 6) return;
+        if (fl >= FireVentFlickerCap) return;
         int dir = _player.X + _player.W / 2f < v.X ? -1 : 1;
         _enemies.Add(new Enemy
         {
-            Rect = new RectF(v.X - 14f, v.Y - 24f, EnemyWidth, 24f),
-            VelocityX = dir * 46f,
-            VelocityY = -320f,                                 // thrown out of the jet from the nozzle
-            Health = 2,
+            Rect = new RectF(v.X - EnemyWidth / 2f, v.Y - EnemyHeight, EnemyWidth, EnemyHeight),
+            VelocityX = dir * FlickerSpeed,
+            VelocityY = -FireVentFlickerPop,                                 // thrown out of the jet from the nozzle
+            Health = FlickerHealth,
             State = EnemyState.Walking,
             Kind = EnemyKind.Flicker,
-            Surface = global::Scroller.Surface.Floor,
+            Surface = Surface.Floor,
             Spawn = null,                                      // not tied to a spawn point
-            CrawlLeft = EnemyAi.CrawlDistance(_rng.NextDouble(), 48f, 160f)
+            CrawlLeft = EnemyAi.CrawlDistance(_rng.NextDouble(), SkitterCrawlMin, SkitterCrawlMax)
         });
     }
 
     private void DrawFireVentTubes()
     {
-        Color cap = new(84, 78, 74), rim = new(150, 158, 168), bore = new(20, SlimeRainCap, 20);
+        Color cap = new(84, 78, 74), rim = new(150, 158, 168), bore = new(20, 16, 20);
         foreach (FireVent v in _fireVents)
         {
-            float w = 26f;
+            float w = FireVentWidth;
             new RectF(v.X - w / 2 - 4, v.Y - 12, w + 8, 14).Draw(_spriteBatch, _pixel, cap);   // squat plinth
             new RectF(v.X - w / 2 - 6, v.Y - 12, w + 12, 4).Draw(_spriteBatch, _pixel, rim);   // brass collar
             new RectF(v.X - w / 2, v.Y - 10, w, 10).Draw(_spriteBatch, _pixel, bore);          // dark opening
-            float glow = v.Warn > 0 ? 0.55f + 0.45f * MathF.Abs(MathF.Sin(_clock * 22f)) : DoorOpenTime + 0.15f * MathF.Sin(_clock * 4f + v.X);
+            float glow = v.Warn > 0 ? 0.55f + 0.45f * MathF.Abs(MathF.Sin(_clock * 22f)) : 0.3f + 0.15f * MathF.Sin(_clock * 4f + v.X);
             new RectF(v.X - w / 2 + 1, v.Y - 8, w - 2, 5).Draw(_spriteBatch, _pixel, new Color(230, 96, 30) * glow); // mouth glow
         }
     }
@@ -4769,32 +4767,32 @@ public partial class Game1 : Game
         {
             if (v.Active <= 0f) continue;
             float t = v.Active / FireVentActiveTime;
-            float h = FireVentJetHeight * MathF.Min(1f, t * BossHopCadence + 0.15f);
-            float w = 26f;
+            float h = FireVentJetHeight * MathF.Min(1f, t * 1.7f + 0.15f);
+            float w = FireVentWidth;
             new RectF(v.X - w * 0.75f, v.Y - 7, w * 1.5f, 8).Draw(_spriteBatch, _pixel, new Color(255, 150, 50) * 0.5f); // base pool
-            DrawFlameTongue(v.X, v.Y, h, w * 1.05f, v.X * BootsSpeedMul);                                                 // main tongue
-            DrawFlameTongue(v.X - w * 0.32f, v.Y, h * 0.78f, w * 0.6f, v.X * FireSpiderShotInterval + ShakeMag);          // flicking side tongues
+            DrawFlameTongue(v.X, v.Y, h, w * 1.05f, v.X * 1.3f);                                                 // main tongue
+            DrawFlameTongue(v.X - w * 0.32f, v.Y, h * 0.78f, w * 0.6f, v.X * 2.1f + 11f);          // flicking side tongues
             DrawFlameTongue(v.X + w * 0.32f, v.Y, h * 0.72f, w * 0.55f, v.X * 0.7f + 37f);
             for (int k = 0; k < 3; k++)                                                      // a few sparks climbing the column
             {
                 float phase = v.X + k * 21f;
-                float sy = v.Y - h * (0.55f + BossColumnDropTime * Frac01(_clock * 0.6f + phase));
-                new RectF(v.X + MathF.Sin(_clock * 9f + phase) * w * 0.6f - 1.5f, sy - 1.5f, 3, 3).Draw(_spriteBatch, _pixel, new Color(255, 210, 120) * BossWanderMin);
+                float sy = v.Y - h * (0.55f + 0.4f * Frac01(_clock * 0.6f + phase));
+                new RectF(v.X + MathF.Sin(_clock * 9f + phase) * w * 0.6f - 1.5f, sy - 1.5f, 3, 3).Draw(_spriteBatch, _pixel, new Color(255, 210, 120) * 0.8f);
             }
         }
     }
 
     private void DrawFlameTongue(float cx, float baseY, float h, float w, float phase)
     {
-        float seg = h / HealthTickH;
-        for (int s = 0; s < SlimeRainCap; s++)
+        float seg = h / 16f;
+        for (int s = 0; s < 16; s++)
         {
-            float f = s / CreeperDirMax;                                    // 0 base .. 1 tip
+            float f = s / 15f;                                    // 0 base .. 1 tip
             float segY = baseY - f * h;
-            float width = w * (1f - f) * (FireVentActiveTime + DoorOpenTime * MathF.Sin(_clock * 10f + phase + f * 4f));
+            float width = w * (1f - f) * (0.85f + 0.3f * MathF.Sin(_clock * 10f + phase + f * 4f));
             float curl = MathF.Sin(_clock * 12f + phase + f * 6f) * (w * 0.55f) * f;
             float sway = cx + curl;
-            Color c = f < 0.22f ? new Color(255, 244, 200) : f < 0.5f ? new Color(255, 178, 58) : f < 0.78f ? new Color(228, 92, 26) : new Color(150, 42, SlimeRainCap); // core → mid → edge → ember
+            Color c = f < 0.22f ? new Color(255, 244, 200) : f < 0.5f ? new Color(255, 178, 58) : f < 0.78f ? new Color(228, 92, 26) : new Color(150, 42, 16); // core → mid → edge → ember
             float flick = 0.72f + 0.28f * MathF.Sin(_clock * 26f + phase + s);
             new RectF(sway - width / 2, segY - seg, MathF.Max(2f, width), seg + 1).Draw(_spriteBatch, _pixel, c * flick);
         }
@@ -4814,8 +4812,8 @@ public partial class Game1 : Game
             fb.Rect.X += fb.VelX * dt;                           // horizontal roll
 
             float rx = fb.Rect.X + fb.Rect.W / 2f;               // surface under the ball
-            float topY = BoulderSurfaceAt(rx, fb.Rect.Y - 20f, out bool onFloor, out LandMass onLand);
-            bool landed = topY < float.MaxValue && fb.VelY >= 0f && fb.Rect.Y + fb.Rect.H >= topY - 8f;
+            float topY = BoulderSurfaceAt(rx, fb.Rect.Y - BoulderReach, out bool onFloor, out LandMass onLand);
+            bool landed = topY < float.MaxValue && fb.VelY >= 0f && fb.Rect.Y + fb.Rect.H >= topY - BoulderSnapBand;
             if (landed)
             {
                 bool wasAir = !fb.Grounded;
@@ -4826,7 +4824,7 @@ public partial class Game1 : Game
                 {
                     int dh = SlopeDownhill(onLand);
                     if (dh == 0) dh = fb.VelX >= 0f ? 1 : -1;
-                    fb.VelX = dh * 130f;
+                    fb.VelX = dh * FireBoulderRollSpeed;
                 }
             }
             else
@@ -4854,10 +4852,10 @@ public partial class Game1 : Game
                 {
                     if (!_pilot.HasFireArmor)
                     {
-                        _health--; _invulnTimer = 1f;
+                        _health -= FireBoulderDamage; _invulnTimer = InvulnTime;
                         int dir = _player.X + _player.W / 2f < cx0 ? -1 : 1;   // knocked away
-                        _velocity.X = dir * 240f;
-                        _velocity.Y = -320f;
+                        _velocity.X = dir * KnockbackX;
+                        _velocity.Y = -KnockbackY;
                         _isJumping = false;
                     }
                     _boulderPoofs.Add(new BoulderPoof { X = cx0, Y = fb.Rect.Y + fb.Rect.H });
@@ -4944,7 +4942,7 @@ public partial class Game1 : Game
         return best;
     }
 
-    /// <summary>Step 6.2: enemies ride tubes as a transport network. An enemy
+    /// <summary>Enemies ride tubes as a transport network. An enemy
     /// overlapping a mouth enters that tube; inside, gravity stops and the
     /// enemy crawls the route at TubeSpeed.</summary>
     private bool TryEnterTube(Enemy e)
@@ -4957,7 +4955,7 @@ public partial class Game1 : Game
         return false;
     }
 
-    // Step 6.3–6.4: the enemy rides to a random other mouth (never back out
+    // The enemy rides to a random other mouth (never back out
     // the one it came in by, unless the tube has only one).
     private void EnterTube(Enemy e, Tube t, int entryLeaf)
     {
@@ -4977,7 +4975,7 @@ public partial class Game1 : Game
         e.Rect = RectF.FromCenter(p.X, p.Y, e.Rect.W, e.Rect.H);
     }
 
-    /// <summary>Step 6.5a: holes in the tube's ceiling/floor. At each hole along
+    /// <summary>Holes in the tube's ceiling/floor. At each hole along
     /// the route (in route order) a coin flip decides whether the enemy leaves
     /// through it; if so the route ends there, exiting through the wall.</summary>
     private TubeRoute ApplyHoles(Tube t, TubeRoute route)
@@ -5000,7 +4998,7 @@ public partial class Game1 : Game
         return route;
     }
 
-    /// <summary>Step 6.5: authored HoleAt positions are used as they are;
+    /// <summary>Authored HoleAt positions are used as they are;
     /// otherwise hole candidates are placed every 150px along each horizontal
     /// run, on the side(s) named by HoleSide, and kept only where the space
     /// beyond the wall is clear of platforms.</summary>
@@ -5079,7 +5077,7 @@ public partial class Game1 : Game
     private void ExitTube(Enemy e, Tube.Mouth mouth)
     {
         e.Route = null;
-        e.TubeCooldown = 0.6f;
+        e.TubeCooldown = TubeReentryGrace;
         var m = mouth.Pos + mouth.Out * (e.Rect.W * 0.5f + 4f);
         e.Rect = RectF.FromCenter(m.X, m.Y, e.Rect.W, e.Rect.H);
         e.State = EnemyState.Falling;
@@ -5094,14 +5092,14 @@ public partial class Game1 : Game
         {
             // Random bounce direction; non-skitters go twice as far sideways.
             float side = _rng.NextDouble() < 0.5 ? -1f : 1f;
-            e.VelocityX = side * 60f * (skitter ? 1f : 2f);
-            e.VelocityY = skitter ? -60f : -320f;
+            e.VelocityX = side * EnemySpeed * (skitter ? 1f : 2f);
+            e.VelocityY = skitter ? -60f : -EnemyExitPop;
             e.TubeJump = true;
         }
         else
         {
             // Side exit: keep going the way the mouth faces.
-            e.VelocityX = mouth.Out.X * 60f;
+            e.VelocityX = mouth.Out.X * EnemySpeed;
             e.VelocityY = skitter ? 60f : 0f;
             e.TubeJump = true;
         }
@@ -5114,8 +5112,8 @@ public partial class Game1 : Game
         if (_tubes.Count == 0) return;
         var body = new Color(74, 82, 100);     // shaft walls
         var bore = new Color(26, 30, 40);      // dim fill
-        void R(float x, float ax, float w, float ay, Color bx)
-            => _spriteBatch.Draw(_pixel, new Rectangle((int)x, (int)ax, (int)w, (int)ay), bx);
+        void R(float x, float y, float w, float h, Color c)
+            => _spriteBatch.Draw(_pixel, new Rectangle((int)x, (int)y, (int)w, (int)h), c);
         var inner = new Color(54, 60, 76);     // window frame
         var off = new Color(16, 18, 26);       // window off-state
         foreach (var t in _tubes)
@@ -5206,7 +5204,7 @@ public partial class Game1 : Game
         }
     }
 
-    /// <summary>Step 6.6: a window takes on the color of the nearest enemy riding
+    /// <summary>A window takes on the color of the nearest enemy riding
     /// a tube within one bore of it, stronger the closer the enemy is.</summary>
     private Color TubeWindowColor(Vector2 w, float bore, Color idle)
     {
@@ -5229,16 +5227,16 @@ public partial class Game1 : Game
         return Color.Lerp(idle, col, MathHelper.Clamp(1f - best / bore, 0f, 1f));
     }
 
-    private float NewCrawl() => EnemyAi.CrawlDistance(_rng.NextDouble(), 48f, 160f);
-    private float NewWallCrawl() => EnemyAi.CrawlDistance(_rng.NextDouble(), 130f, SkitterWallCrawlMax);
+    private float NewCrawl() => EnemyAi.CrawlDistance(_rng.NextDouble(), SkitterCrawlMin, SkitterCrawlMax);
+    private float NewWallCrawl() => EnemyAi.CrawlDistance(_rng.NextDouble(), SkitterWallCrawlMin, SkitterWallCrawlMax);
     private float NewCrawl(Surface s) => s == Surface.LeftWall || s == Surface.RightWall ? NewWallCrawl() : NewCrawl();
 
     /// <summary>Jump off the current surface in the current move direction.</summary>
     private void SkitterJumpOff(Enemy e)
     {
         float dir = e.VelocityX >= 0 ? 1f : -1f;
-        var (vx, vy) = EnemyAi.SkitterJump(e.Surface, dir, 140f, SkitterFloorJumpVy,
-            160f, SkitterWallJumpVy);
+        var (vx, vy) = EnemyAi.SkitterJump(e.Surface, dir, SkitterFloorJumpVx, SkitterFloorJumpVy,
+            SkitterWallJumpVx, SkitterWallJumpVy);
         e.VelocityX = vx;
         e.VelocityY = vy;
         e.State = EnemyState.Falling;
@@ -5249,10 +5247,10 @@ public partial class Game1 : Game
         // Stop and pause before the drop.
         e.VelocityX = 0f;
         e.State = EnemyState.Paused;
-        e.PauseTimer = 0.7f;
+        e.PauseTimer = SkitterDropBlink;
     }
 
-    // ---- Boss brains (Plan 4) ----
+    // ---- Boss brains ----
 
     /// <summary>Boss brain: Poppers and Slimes use their own; any other kind
     /// falls under gravity, bounces off walls and, while grounded, hops on a
@@ -5261,7 +5259,7 @@ public partial class Game1 : Game
     {
         if (_bossKind == BossKind.Popper) { UpdatePopperBoss(e, dt); return; }
         if (_bossKind == BossKind.Slime) { UpdateSlimeBoss(e, dt); return; }
-        e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+        e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
         bool landed = MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
 
         // Turn around at walls.
@@ -5286,8 +5284,8 @@ public partial class Game1 : Game
                 _bossHopTimer = BossHopCadence;
                 float snakeSide = _player.X + _player.W / 2f < e.Rect.X + e.Rect.W / 2f ? -1f : 1f;
                 float dir = _rng.NextDouble() < 0.75 ? snakeSide : -snakeSide;
-                e.VelocityX = dir * 200f;
-                e.VelocityY = -520f;
+                e.VelocityX = dir * BossHopVx;
+                e.VelocityY = -BossHopVy;
             }
         }
     }
@@ -5297,7 +5295,7 @@ public partial class Game1 : Game
     /// and queues a brood spawn.</summary>
     private void UpdateSlimeBoss(Enemy e, float dt)
     {
-        e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+        e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
         bool landed = MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
 
         switch (_slimePhase)
@@ -5311,7 +5309,7 @@ public partial class Game1 : Game
                 _slimeTimer -= dt;
                 if (landed && _slimeTimer <= 0f)
                 {
-                    e.VelocityY = -700f;   // straight up: a pop, not a chase
+                    e.VelocityY = -SlimeLeapVy;   // straight up: a pop, not a chase
                     e.VelocityX = 0f;
                     _slimePhase = SlimePhase.Airborne;
                 }
@@ -5340,7 +5338,7 @@ public partial class Game1 : Game
         {
             Kind = EnemyKind.Blob,
             State = EnemyState.Falling,   // falls from the ceiling underside
-            Rect = new RectF(x - 13f, ceiling, 26f, 26f),
+            Rect = new RectF(x - BlobWidth / 2f, ceiling, BlobWidth, BlobHeight),
             Health = 1,
             FallFromY = ceiling,
         };
@@ -5373,10 +5371,10 @@ public partial class Game1 : Game
         float ang = (float)_rng.NextDouble() * MathHelper.TwoPi;
         _enemies.Add(new Enemy
         {
-            Rect = new RectF(cx - EnemyWidth / 2f, cy - 12f, EnemyWidth, 24f),
+            Rect = new RectF(cx - EnemyWidth / 2f, cy - EnemyHeight / 2f, EnemyWidth, EnemyHeight),
             VelocityX = MathF.Cos(ang) * 200f,
             VelocityY = MathF.Sin(ang) * 220f - 400f,
-            Health = 9,
+            Health = CrawlerHealth * AddHpMul,
             Kind = kind,
             State = EnemyState.Falling,
             BossAdd = true,
@@ -5399,7 +5397,7 @@ public partial class Game1 : Game
     private void UpdatePopperBoss(Enemy e, float dt)
     {
         // Quick rise, slow fall.
-        float grav = e.VelocityY < 0f ? 1200f : 400f;
+        float grav = e.VelocityY < 0f ? EnemyGravity : BossGlideGravity;
         e.VelocityY = MathF.Min(e.VelocityY + grav * dt, EnemyMaxFall);
         bool landed = MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
         if (_bossAirborne && landed && e.VelocityY >= 0f) _bossAirborne = false;
@@ -5433,7 +5431,7 @@ public partial class Game1 : Game
                     e.VelocityY = -EnemyAi.CrawlDistance(_rng.NextDouble(), BossPopperHopVyMin, BossPopperHopVyMax);
                     e.VelocityX = 0f;
                     _bossAirborne = true;
-                    _bossHopTimer = EnemyAi.CrawlDistance(_rng.NextDouble(), BossPopIntervalMin, 2.2f);
+                    _bossHopTimer = EnemyAi.CrawlDistance(_rng.NextDouble(), BossPopIntervalMin, BossPopIntervalMax);
                     return;
                 }
             }
@@ -5446,13 +5444,13 @@ public partial class Game1 : Game
                 if (_bossWanderTimer <= 0f)
                 {
                     dirNow = _rng.NextDouble() < 0.5 ? -1f : 1f;
-                    _bossWanderTimer = EnemyAi.CrawlDistance(_rng.NextDouble(), BossWanderMin, 2.2f);
+                    _bossWanderTimer = EnemyAi.CrawlDistance(_rng.NextDouble(), BossWanderMin, BossWanderMax);
                 }
                 e.VelocityX = dirNow * BossCrawlSpeed;
                 if (MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt) || !GroundAhead(e))
                 {
                     e.VelocityX = -dirNow * BossCrawlSpeed;
-                    _bossWanderTimer = EnemyAi.CrawlDistance(_rng.NextDouble(), BossWanderMin, 2.2f);
+                    _bossWanderTimer = EnemyAi.CrawlDistance(_rng.NextDouble(), BossWanderMin, BossWanderMax);
                 }
             }
         }
@@ -5474,11 +5472,11 @@ public partial class Game1 : Game
             return;
         }
         if (e.PauseTimer > 0f) e.PauseTimer -= dt;
-        e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+        e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
         MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
         float dir = e.VelocityX >= 0 ? 1f : -1f;
         if (MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt))
-        { e.VelocityX = -dir * 60f; }          // wall: turn around
+        { e.VelocityX = -dir * EnemySpeed; }          // wall: turn around
         else if (!GroundAhead(e))
         {
             if (EnemyAi.FallAtLedge(_rng.NextDouble()))
@@ -5489,13 +5487,13 @@ public partial class Game1 : Game
                 e.Launched = true;
             }
             else
-                e.VelocityX = -dir * 60f;      // ...or turns around instead
+                e.VelocityX = -dir * EnemySpeed;      // ...or turns around instead
         }
         if (e.State == EnemyState.Walking && e.PauseTimer <= 0f
-            && MathF.Abs(_player.X + _player.W / 2f - (e.Rect.X + e.Rect.W / 2f)) < 240f)
+            && MathF.Abs(_player.X + _player.W / 2f - (e.Rect.X + e.Rect.W / 2f)) < PopperPopRange)
         {
             // Player within 240px: pop straight up at 520–940.
-            e.VelocityY = -EnemyAi.CrawlDistance(_rng.NextDouble(), 520f, PopperPopVyMax);
+            e.VelocityY = -EnemyAi.CrawlDistance(_rng.NextDouble(), PopperPopVyMin, PopperPopVyMax);
             e.VelocityX = 0f;      // straight up, no forward drift
             e.State = EnemyState.Falling;
         }
@@ -5508,28 +5506,28 @@ public partial class Game1 : Game
         e.VelocityX = EnemyAi.PopperGlideVx(e.VelocityY, toward, PopperGlideVx);
         if (MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt)) { e.VelocityX = 0f; }
         // Rise under gravity 1200, fall under 600.
-        float grav = e.VelocityY < 0f ? 1200f : 600f;
+        float grav = e.VelocityY < 0f ? EnemyGravity : PopperGlideGravity;
         e.VelocityY = MathF.Min(e.VelocityY + grav * dt, EnemyMaxFall);
         if (MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt))
         {
             // Landed: walk in a random direction, short pause before next pop.
             e.State = EnemyState.Walking;
-            e.VelocityX = (_rng.NextDouble() < 0.5 ? -1f : 1f) * 60f;
+            e.VelocityX = (_rng.NextDouble() < 0.5 ? -1f : 1f) * EnemySpeed;
             e.VelocityY = 0f;
-            e.PauseTimer = 0.7f;
+            e.PauseTimer = PopperRepopDelay;
         }
     }
 
     private void PopperLaunched(Enemy e, float dt)
     {
         float dir = e.VelocityX >= 0 ? 1f : -1f;
-        e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+        e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
         bool landed = MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
         if (MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt))
         {
             if (e.Rect.Y <= e.FallFromY + 1f)   // impacted wall before ledge
             { e.Launched = false; e.State = EnemyState.Walking;
-                e.VelocityX = -dir * 60f; e.VelocityY = 0f; }
+                e.VelocityX = -dir * EnemySpeed; e.VelocityY = 0f; }
             else
                 e.VelocityX = -e.VelocityX;
         }
@@ -5537,9 +5535,9 @@ public partial class Game1 : Game
         {
             e.Launched = false;
             e.State = EnemyState.Walking;
-            e.VelocityX = (_rng.NextDouble() < 0.5 ? -1f : 1f) * 60f;
+            e.VelocityX = (_rng.NextDouble() < 0.5 ? -1f : 1f) * EnemySpeed;
             e.VelocityY = 0f;
-            e.PauseTimer = 0.7f;
+            e.PauseTimer = PopperRepopDelay;
         }
     }
 
@@ -5547,7 +5545,7 @@ public partial class Game1 : Game
     /// sprays little slimes, while landing splits it into two big slimes.</summary>
     private void UpdateBlob(Enemy e, float dt)
     {
-        e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+        e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
         bool landed = MoveCollideY(ref e.Rect, ref e.VelocityY, e.VelocityY * dt);
 
         bool hitPlayer = _player.Intersects(e.Rect);
@@ -5555,11 +5553,11 @@ public partial class Game1 : Game
         {
             if (_invulnTimer <= 0f)
             {
-                _health -= 1;
-                _invulnTimer = 1f;
+                _health -= ContactDamage;
+                _invulnTimer = InvulnTime;
                 int side = _player.X + _player.W / 2f < e.Rect.X + e.Rect.W / 2f ? -1 : 1;
-                _velocity.X = side * 240f;
-                _velocity.Y = -320f;
+                _velocity.X = side * KnockbackX;
+                _velocity.Y = -KnockbackY;
                 _isJumping = false;      // hit cancels the jump mid-air
                 if (_health <= 0) { BeginDeath(); }
             }
@@ -5587,7 +5585,7 @@ public partial class Game1 : Game
         var (left, right, sep) = EnemyAi.SplitDirs(_rng.NextDouble(), _rng.NextDouble());
         owner.ChildrenAlive += 1;   // the blob's own count becomes its two slimes
         SpawnBigSlime(cx, bottom, left, owner);
-        SpawnBigSlime(cx + (sep ? 26f : 0f), bottom, right, owner);
+        SpawnBigSlime(cx + (sep ? BigSlimeSize : 0f), bottom, right, owner);
     }
 
     private void SprayLittle(Enemy e)
@@ -5597,7 +5595,7 @@ public partial class Game1 : Game
         float cx = e.Rect.X + e.Rect.W / 2f;
         float bottom = e.Rect.Bottom;
         owner.ChildrenAlive += 4;   // the blob's own count becomes its five slimes
-        SpawnLittleSlimesAt(cx, bottom, owner, 5);
+        SpawnLittleSlimesAt(cx, bottom, owner, LittleSprayCount);
     }
 
     private void SpawnLittleSlimesAt(float cx, float cy, BlobDripper owner, int count)
@@ -5605,7 +5603,7 @@ public partial class Game1 : Game
         for (int i = 0; i < count; i++)
         {
             int dir = EnemyAi.WanderStep(_rng.NextDouble());
-            float offset = dir * (float)_rng.NextDouble() * 10f * 2f;
+            float offset = dir * (float)_rng.NextDouble() * LittleSlimeSize * 2f;
             SpawnLittleSlime(cx + offset, cy, dir, owner);
         }
     }
@@ -5614,9 +5612,9 @@ public partial class Game1 : Game
     {
         _bigSlimes.Add(new BigSlime
         {
-            Rect = new RectF(cx - 13f, bottom - 26f, 26f, 26f),
+            Rect = new RectF(cx - BigSlimeSize / 2f, bottom - BigSlimeSize, BigSlimeSize, BigSlimeSize),
             VX = dir * BigSlimeSpeed,
-            DirTimer = 0.6f,
+            DirTimer = BigSlimeWanderInterval,
             Owner = owner,
         });
     }
@@ -5625,10 +5623,10 @@ public partial class Game1 : Game
     {
         _littleSlimes.Add(new LittleSlime
         {
-            Rect = new RectF(cx - 5f, bottom - 10f, 10f, 10f),
-            VX = dir * 40f,
-            DirTimer = 0.5f,
-            Life = 10f,
+            Rect = new RectF(cx - LittleSlimeSize / 2f, bottom - LittleSlimeSize, LittleSlimeSize, LittleSlimeSize),
+            VX = dir * LittleSlimeSpeed,
+            DirTimer = LittleSlimeWanderInterval,
+            Life = LittleSlimeLife,
             Owner = owner,
         });
     }
@@ -5646,7 +5644,7 @@ public partial class Game1 : Game
         if (e.DirTimer <= 0f)
         {
             e.Spin = -e.Spin;
-            e.DirTimer = 10f + (float)_rng.NextDouble() * 5f;
+            e.DirTimer = CreeperDirMin + (float)_rng.NextDouble() * (CreeperDirMax - CreeperDirMin);
         }
 
         var before = e.Surface;
@@ -5736,7 +5734,7 @@ public partial class Game1 : Game
             e.TurnFromPos = beforePos;
             e.TurnFromAng = e.SpinAngle;
             e.SpinAngle += cw ? MathF.PI / 2f : -MathF.PI / 2f;
-            e.PauseTimer = 0.35f;
+            e.PauseTimer = CreeperCornerPause;
         }
     }
 
@@ -5790,7 +5788,7 @@ public partial class Game1 : Game
             e.DrawReady = true;
             return;
         }
-        float t = MathF.Min(1f, 20f * dt);
+        float t = MathF.Min(1f, SkitterTurnRate * dt);
         e.DrawPos = Vector2.Lerp(e.DrawPos, target, t);
         e.DrawAngle = MathHelper.Lerp(e.DrawAngle, e.SpinAngle, t);
     }
@@ -5823,10 +5821,10 @@ public partial class Game1 : Game
                 if (!float.IsNaN(floorY)) e.Rect.Y = floorY - e.Rect.H;
             }
             // 3px ahead: nothing more to stand on (or hang from), or tired of crawling.
-            float ahead = dir > 0f ? e.Rect.Right + 3f : e.Rect.X - 3f;
+            float ahead = dir > 0f ? e.Rect.Right + SkitterProbe : e.Rect.X - SkitterProbe;
             bool edge = e.Surface == Surface.Floor
                 ? float.IsNaN(SkitterFloorY(ahead, e.Rect.Bottom))
-                : !SkitterSolid(ahead, e.Rect.Y - 3f);
+                : !SkitterSolid(ahead, e.Rect.Y - SkitterProbe);
             if (edge || e.CrawlLeft <= 0f)
             {
                 if (e.Surface == Surface.Floor)
@@ -5852,7 +5850,7 @@ public partial class Game1 : Game
                 SkitterCornerTurn(e, from);
                 return;
             }
-            float side = e.Surface == Surface.LeftWall ? e.Rect.X - 3f : e.Rect.Right + 3f;
+            float side = e.Surface == Surface.LeftWall ? e.Rect.X - SkitterProbe : e.Rect.Right + SkitterProbe;
             if (!SkitterSolid(side, e.Rect.Y + e.Rect.H / 2f))
             {
                 if (!SkitterCornerOntoTop(e))
@@ -5874,7 +5872,7 @@ public partial class Game1 : Game
     {
         bool right = e.Surface == Surface.RightWall;
         float edgeX = right ? e.Rect.Right : e.Rect.X;
-        float probeX = right ? edgeX + 3f : edgeX - 3f;
+        float probeX = right ? edgeX + SkitterProbe : edgeX - SkitterProbe;
         for (float y = e.Rect.Y - 2f; y <= e.Rect.Bottom; y += 2f)
         {
             if (SkitterSolid(probeX, y))
@@ -5915,7 +5913,7 @@ public partial class Game1 : Game
         foreach (var pit in _lavaPits)
         {
             float flick = 0.9f + 0.1f * MathF.Sin(_clock * 6f + pit.X * 0.03f);
-            for (float x = pit.X; x < pit.Right; x += TubeSpeed)
+            for (float x = pit.X; x < pit.Right; x += 70f)
                 DrawLight(new Vector2(x, pit.Y), 60f * 2f * flick, LavaLightColor);
             DrawLight(new Vector2(pit.Right, pit.Y), 60f * 2f * flick, LavaLightColor);
         }
@@ -5961,7 +5959,7 @@ public partial class Game1 : Game
     /// falloff to zero at the edge.</summary>
     Texture2D BakeRadialLight(int d, float coreFrac)
     {
-        var c = new Microsoft.Xna.Framework.Color[d * d];
+        var c = new Color[d * d];
         float half = d / 2f;
         for (int y = 0; y < d; y++)
             for (int x = 0; x < d; x++)
@@ -5972,7 +5970,7 @@ public partial class Game1 : Game
                     : MathHelper.Clamp((1f - t) / (1f - coreFrac + 1e-4f), 0f, 1f) is var f
                       ? f * f * (3f - 2f * f) : 0f;
                 byte v = (byte)(255f * a);
-                c[y * d + x] = new Microsoft.Xna.Framework.Color(v, v, v, v);
+                c[y * d + x] = new Color(v, v, v, v);
             }
         var tex = new Texture2D(GraphicsDevice, d, d);
         tex.SetData(c);
@@ -6031,7 +6029,7 @@ public partial class Game1 : Game
         // Horizontal first, then vertical.
         float preVelX = e.VelocityX;
         bool side = MoveCollideX(ref e.Rect, ref e.VelocityX, e.VelocityX * dt);
-        e.VelocityY = MathF.Min(e.VelocityY + 1200f * dt, EnemyMaxFall);
+        e.VelocityY = MathF.Min(e.VelocityY + EnemyGravity * dt, EnemyMaxFall);
         float dy = e.VelocityY * dt;
         float preVelY = e.VelocityY;
         bool headFlat = MoveCollideY(ref e.Rect, ref e.VelocityY, dy);
@@ -6058,7 +6056,7 @@ public partial class Game1 : Game
             if (e.Kind == EnemyKind.Emberfang)
             {
                 e.VelocityX = 0f;
-                e.PauseTimer = 0.6f;
+                e.PauseTimer = EmberfangClingTime;
                 e.State = EnemyState.Paused;
             }
             else
@@ -6096,8 +6094,8 @@ public partial class Game1 : Game
     {
         float ex = e.Rect.X + e.Rect.W / 2f, ey = e.Rect.Y + e.Rect.H / 2f;
         float sx = _player.X + _player.W / 2f, sy = _player.Y + _player.H / 2f;
-        const float away = 200f;
-        float vy = 420f + (float)_rng.NextDouble() * 340f;
+        const float away = EmberfangJumpVx;
+        float vy = EmberfangJumpVyMin + (float)_rng.NextDouble() * (EmberfangJumpVy - EmberfangJumpVyMin);
         switch (e.Surface)
         {
             case Surface.LeftWall: e.VelocityX = away; e.VelocityY = (sy >= ey ? 1f : -1f) * vy; break;
@@ -6124,12 +6122,12 @@ public partial class Game1 : Game
             var cursor = 0f;
             foreach (var p in _room.Portals.Where(p => p.Edge == PortalEdge.Top).OrderBy(p => p.At))
             {
-                if (p.At > cursor) _borders.Add(new RectF(cursor, 0, p.At - cursor, 8));
+                if (p.At > cursor) _borders.Add(new RectF(cursor, 0, p.At - cursor, BorderThick));
                 cursor = p.At + p.Size;
-                if (p.At > 0) _chimneyWalls.Add(new RectF(p.At - 8f, -400f, 8, 408));
-                if (p.At + p.Size < RoomW) _chimneyWalls.Add(new RectF(p.At + p.Size, -400f, 8, 408));
+                if (p.At > 0) _chimneyWalls.Add(new RectF(p.At - BorderThick, -ChimneyHeight, BorderThick, ChimneyHeight + BorderThick));
+                if (p.At + p.Size < RoomW) _chimneyWalls.Add(new RectF(p.At + p.Size, -ChimneyHeight, BorderThick, ChimneyHeight + BorderThick));
             }
-            if (cursor < RoomW) _borders.Add(new RectF(cursor, 0, RoomW - cursor, 8));
+            if (cursor < RoomW) _borders.Add(new RectF(cursor, 0, RoomW - cursor, BorderThick));
         }
 
         // Sides: wall pieces between the openings on each edge.
@@ -6141,7 +6139,7 @@ public partial class Game1 : Game
             _wallLedges.Add(new RectF(l.Left ? 0 : RoomW - l.Depth, l.Y, l.Depth, l.Thick));
 
         // Re-bake the facing rock texture wide enough for this room's deepest wall piece.
-        float maxWall = 60f;
+        float maxWall = WallMaxDepth;
         foreach (var s in _sideWalls) maxWall = MathF.Max(maxWall, s.W);
         foreach (var l in _wallLedges) maxWall = MathF.Max(maxWall, l.W);
         _wallTex?.Dispose();
@@ -6151,7 +6149,7 @@ public partial class Game1 : Game
     /// <summary>
     /// Cut the side wall of <paramref name="edge"/> into pieces between its openings (with
     /// 20px clear below each). Pieces are 46-85px tall and 26-59px deep, seeded per room;
-    /// pieces within <see cref="DownBulletRange"/> of an opening stay at the minimum depth.
+    /// pieces within 110px of an opening stay at the minimum depth.
     /// </summary>
     void AddWallBorder(PortalEdge edge)
     {
@@ -6173,9 +6171,9 @@ public partial class Game1 : Game
             for (float y = a; y < b - 1f;)
             {
                 float h = MathF.Min(b - y, 46f + rng.Next(0, 40));
-                float w = 26f + rng.Next(0, 34);
+                float w = WallMinDepth + rng.Next(0, (int)(WallMaxDepth - WallMinDepth));
                 foreach (var (top, bottom) in mouths)
-                    if (y + h > top - DownBulletRange && y < bottom + DownBulletRange) { w = 26f; break; }
+                    if (y + h > top - 110f && y < bottom + 110f) { w = WallMinDepth; break; }
                 float x = left ? 0 : RoomW - w;
                 _sideWalls.Add(new RectF(x, y, w, h));
                 y += h;
@@ -6209,7 +6207,7 @@ public partial class Game1 : Game
     /// <summary>Move one body along X against the move-X set, kept inside the room's width.</summary>
     bool MoveCollideX(ref RectF r, ref float velX, float dx)
     {
-        var hit = Collision.ResolveX(ref r, ref velX, dx, BuildSurfaces(Solid.MoveX), 20f);
+        var hit = Collision.ResolveX(ref r, ref velX, dx, BuildSurfaces(Solid.MoveX), LandStep);
         if (r.X < 0f) { r.X = 0f; velX = 0f; hit = true; }
         if (r.Right > RoomW) { r.X = RoomW - r.W; velX = 0f; hit = true; }
         return hit;
@@ -6218,7 +6216,7 @@ public partial class Game1 : Game
     /// <summary>Move one body along Y against the move-Y set, within the room's height.</summary>
     bool MoveCollideY(ref RectF r, ref float velY, float dy)
     {
-        return Collision.ResolveY(ref r, ref velY, dy, BuildSurfaces(Solid.MoveY), RoomH, 20f);
+        return Collision.ResolveY(ref r, ref velY, dy, BuildSurfaces(Solid.MoveY), RoomH, LandStep);
     }
 
     void MoveAndCollideX(float dx)
