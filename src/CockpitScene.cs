@@ -394,9 +394,9 @@ public class CockpitScene
             {
                 if (ItemActions.ThawFrozenMercury(_player.Loadout))
                 {
-                    _player.Mercury += 50;
+                    _player.Mercury += ItemActions.FrozenMercuryYield;
                     _player.Save();
-                    DashFlash("THAWED +" + 50);
+                    DashFlash("THAWED +" + ItemActions.FrozenMercuryYield);
                 }
                 _thawPrompt = false;
             }
@@ -914,10 +914,10 @@ public class CockpitScene
             DashFlash("NO DETECTOR EQUIPPED"); return;
         }
         _radarShips.Clear();
-        foreach (var blip in NearbyEnemyShips(90000f)) _radarShips.Add(blip);
+        foreach (var blip in NearbyEnemyShips(Detector.ShortRange)) _radarShips.Add(blip);
         _radarT = _radarShips.Count > 0 ? DetectorDuration : 0f;
         int near = -1;
-        float best = 90000f;
+        float best = Detector.ShortRange;
         for (int i = 0; i < _planets.Count; i++)
         {
             if (IsDiscovered(i)) continue;
@@ -1691,10 +1691,10 @@ public class CockpitScene
     {
         int ax = W / 2; // the spine: the two pages part here
         Rect(sb, 86, 10, W - 172, H - 172, PageEdge);         // page edges under the spine
-        Rect(sb, 90, 14, 620, 300, Parchment);
+        Rect(sb, BookX, BookY, BookW, BookH, Parchment);
 
-        Rect(sb, 90, 14, 620, 3, ParchHi);                 // top-lit page edge
-        Rect(sb, 90, 311, 620, 3, ParchSh);                // lower page edge
+        Rect(sb, BookX, BookY, BookW, 3, ParchHi);                 // top-lit page edge
+        Rect(sb, BookX, BookY + BookH - 3, BookW, 3, ParchSh);                // lower page edge
         // A few faint ruling lines across both pages.
         for (int ry = 54; ry < 284; ry += 16)
             Rect(sb, 98, ry, W - 196, 1, ParchSh * 0.5f);
@@ -1747,7 +1747,7 @@ public class CockpitScene
         var pg = _pages[_logSel];
 
         // Left page: portrait, name, class, description.
-        int left = 90 + 155;
+        int left = BookX + 155;
         int bodyL = ax + 22;
         int wrapL = (ax - 22 - 108) / 8;
         DrawPortrait(sb, left, 84, 42, pg);
@@ -1788,9 +1788,9 @@ public class CockpitScene
     private void DrawBookshelf(SpriteBatch sb)
     {
         Rect(sb, 86, 10, W - 172, H - 172, HullEdge);                 // shelf trim
-        Rect(sb, 90, 14, 620, 300, new Color(46, 32, 20));        // shelf plate
-        Rect(sb, 90, 14, 620, 3, new Color(70, 50, 32));
-        Rect(sb, 90, 311, 620, 3, new Color(28, 19, 12));
+        Rect(sb, BookX, BookY, BookW, BookH, new Color(46, 32, 20));        // shelf plate
+        Rect(sb, BookX, BookY, BookW, 3, new Color(70, 50, 32));
+        Rect(sb, BookX, BookY + BookH - 3, BookW, 3, new Color(28, 19, 12));
         DrawCenter(sb, "BOOKS", W / 2, 32, scale: 3, Parchment);
 
         var books = new (BookId Book, string Title, bool On)[]
@@ -1806,7 +1806,7 @@ public class CockpitScene
         int coverH = 170, gap = 30;
         int coverW = Math.Min(120, (600 - (books.Length - 1) * gap) / books.Length);
         int total = books.Length * coverW + (books.Length - 1) * gap;
-        int startX = 90 + (620 - total) / 2, coverY = 78;
+        int startX = BookX + (BookW - total) / 2, coverY = 78;
         for (int i = 0; i < books.Length; i++)
         {
             var bk = books[i];

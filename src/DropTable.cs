@@ -49,9 +49,9 @@ public static class DropTable
         const double CreeperSulfur = 0.19;
 
         if (r < 0.05) return Good.Food;
-        if (r < Organic) return Good.Water;
+        if (r < 0.10) return Good.Water;
         if (r < CreeperMercury) return Good.Mercury;
-        if (r < FoodEnd) return Good.Copper;
+        if (r < 0.17) return Good.Copper;
         if (r < CreeperSulfur) return Good.Sulfur;
         return null;
     }
@@ -64,18 +64,18 @@ public static class DropTable
         if (r < FlickerIndrium) return Good.Indrium;
         if (r < 0.04) return Good.Mercury;
         if (r < 0.07) return Good.Coal;
-        if (r < Organic) return Good.Sulfur;
-        if (r < FoodEnd) return Good.Food;
+        if (r < 0.10) return Good.Sulfur;
+        if (r < 0.17) return Good.Food;
         return null;
     }
 
     // Scorcher: burning down 10%, indrium 1%, mercury 3%, coal 3%, sulfur 3%, food 5%.
     public static Good? RollScorcher(double r)
     {
-        if (r < Organic) return Good.BurningDown;
+        if (r < 0.10) return Good.BurningDown;
         if (r < 0.11) return Good.Indrium;
         if (r < 0.14) return Good.Mercury;
-        if (r < FoodEnd) return Good.Coal;
+        if (r < 0.17) return Good.Coal;
         if (r < 0.20) return Good.Sulfur;
         if (r < 0.25) return Good.Food;
         return null;
@@ -85,7 +85,7 @@ public static class DropTable
     public static Good? RollSlime(double r)
     {
         const double Slime = 0.05;
-        const double Food = Organic;                 // 0.10
+        const double Food = 0.10;
         const double Water = 0.15;
 
         if (r < Slime) return Good.Ooze;
@@ -123,10 +123,10 @@ public static class DropTable
     // Emberfang: venom 10%, indrium 2%, mercury 7%, coal 4%, sulfur 4%, food 8%.
     private static Good? RollEmberfangBase(double r)
     {
-        if (r < Organic)
+        if (r < 0.10)
             return Good.EmberfangVenom;
 
-        if (r < OrganicEnd) return Good.Indrium;
+        if (r < 0.12) return Good.Indrium;
         if (r < 0.19) return Good.Mercury;
         if (r < 0.23) return Good.Coal;
         if (r < 0.27) return Good.Sulfur;

@@ -196,7 +196,7 @@ public class HeroSprite
 
     public void Draw(SpriteBatch sb, RectF hitbox, int facing, Color tint, float slimePhase = -1f)
     {
-        float dw = 48f, dh = 96f;
+        float dw = ArtW * Scale, dh = ArtH * Scale;
         float x = hitbox.X + hitbox.W / 2f - dw / 2f, y = hitbox.Bottom - dh;
         var origin = new Vector2(MathF.Round(x), MathF.Round(y));
 

@@ -547,9 +547,9 @@ public class InventoryScreen
         _slotHits.Clear(); _cellHits.Clear(); _listingHits.Clear(); _panelHits.Clear();
 
         Rect(sb, 0, 0, 800, 480, Backdrop);
-        Fonts.Draw(sb, title, 24, DestroyMargin, 3, Gold);
+        Fonts.Draw(sb, title, 24, 14, 3, Gold);
         string mercury = $"Hg {(int)MathF.Floor(_player.Mercury)}";
-        Fonts.Draw(sb, mercury, 800 - Fonts.Width(mercury, 2) - DestroyMargin, DestroyMargin + 2, 2, Gold);
+        Fonts.Draw(sb, mercury, 800 - Fonts.Width(mercury, 2) - 14, 16, 2, Gold);
         if (_noteT > 0) Fonts.Draw(sb, _note, 24, 44, 2, Ink);
         Fonts.Draw(sb, "DRAG TO MOVE / TRADE   I OR BKSP CLOSE", 24, 452, 1, Dim);
 
@@ -606,8 +606,8 @@ public class InventoryScreen
 
         if (p.Mode == Mode.SellSink)
         {
-            Fonts.Draw(sb, "DROP AN ITEM", p.Area.X + DestroyMargin, p.Area.Y + p.Area.Height / 2 - DestroyMargin, 1, Dim);
-            Fonts.Draw(sb, "HERE TO SELL", p.Area.X + DestroyMargin, p.Area.Y + p.Area.Height / 2, 1, Dim);
+            Fonts.Draw(sb, "DROP AN ITEM", p.Area.X + 14, p.Area.Y + p.Area.Height / 2 - 14, 1, Dim);
+            Fonts.Draw(sb, "HERE TO SELL", p.Area.X + 14, p.Area.Y + p.Area.Height / 2, 1, Dim);
             return;
         }
 
@@ -674,7 +674,7 @@ public class InventoryScreen
             // Posting panel (OnPost set) and empty hint differ: "drag a good" vs "no listings".
             bool posting = p.OnPost != null;
             int textScale0 = Math.Max(1, p.TextScale);
-            Fonts.Draw(sb, posting ? "DRAG A GOOD" : "NO LISTINGS", p.Area.X + 12, p.Area.Y + p.Area.Height / 2 - DestroyMargin, textScale0, Dim);
+            Fonts.Draw(sb, posting ? "DRAG A GOOD" : "NO LISTINGS", p.Area.X + 12, p.Area.Y + p.Area.Height / 2 - 14, textScale0, Dim);
             Fonts.Draw(sb, posting ? "HERE TO POST" : "FOR THIS GOOD", p.Area.X + 12, p.Area.Y + p.Area.Height / 2, textScale0, Dim);
         }
     }

@@ -191,17 +191,17 @@ public static class RoomArt
         rect(138, Tbot, 16, 150, Steel); rect(138, Tbot, 4, 150, SteelHi);
         rect(646, Tbot, 16, 150, Steel); rect(646, Tbot, 4, 150, SteelHi);
         rect(142, 396, 516, 10, SteelDk); rect(144, 398, 512, 8, Steel);
-        Cog(rect, Tbot, 430, 12);
+        Cog(rect, 300, 430, 12);
         rect(440, 420, 60, 16, SteelDk); rect(440, 420, 60, 3, Steel);
         FillQuad(rect, Ttop, Tbot, Bl, Br, Fl, Fr, TopDk, TopMid);
-        rect(Fl, Tbot, 536, 16, SteelDk); rect(Fl, Tbot, 536, 3, TopHi);
-        rect(Fl, 314, 536, 2, new Color(0, 0, 0) * 0.4f);
+        rect(Fl, Tbot, Fr - Fl, 16, SteelDk); rect(Fl, Tbot, Fr - Fl, 3, TopHi);
+        rect(Fl, 314, Fr - Fl, 2, new Color(0, 0, 0) * 0.4f);
         Line2(rect, 230, 220, 172, 296, SteelDk);
         Line2(rect, 570, 220, 628, 296, SteelDk);
         for (int k = 0; k < 5; k++)
         {
-            int yy = 226 + k * 16; float p = (yy - Ttop) / 86f;
-            int lx = (int)(200f + (132f - 200f) * p) + 30, rx = (int)(600f + (668f - 600f) * p) - 30;
+            int yy = 226 + k * 16; float p = (yy - Ttop) / (float)(Tbot - Ttop);
+            int lx = (int)(Bl + (Fl - Bl) * p) + 30, rx = (int)(Br + (Fr - Br) * p) - 30;
             rect(lx, yy, rx - lx, 1, SteelHi * (0.12f + 0.04f * (k % 2)));
         }
     }
@@ -224,7 +224,7 @@ public static class RoomArt
         rect(nx + 8, ny + 8, 8, 8, new Color(20, 24, 28));
         rect(nx + 26, ny + 14, 6, 6, Warn);
 
-        int tx = Ttop, ty = 250;
+        int tx = ManualHotspot.X, ty = ManualHotspot.Y;
         rect(tx, ty, 56, 34, SteelDk); rect(tx + 3, ty + 3, 50, 24, new Color(24, 70, 92)); rect(tx + 3, ty + 3, 50, 24, new Color(40, 120, 150) * 0.6f);
         for (int i = 0; i < 3; i++) rect(tx + 8, ty + 8 + i * 6, 30 + i * 4, 2, Cyan * 0.8f);
         PixelText.Draw(rect, "BUILDING", tx + 6, ty + 38, 1, Cyan);
@@ -273,7 +273,7 @@ public static class RoomArt
         FillEllipse(rect, ccx, 392, 86, 22, new Color(44, 48, 60));
         FillEllipse(rect, ccx, 388, 84, 20, new Color(64, 70, 86));
         rect(ccx - 84, 386, 168, 3, PanelHi);
-        int by = Tbot, bw = 150, bh = 92;
+        int by = 300, bw = 150, bh = 92;
         rect(ccx - bw / 2 - 6, by - 6, bw + 12, bh + 12, SteelDk);
         rect(ccx - bw / 2, by, bw, bh, new Color(50, 56, 70));
         rect(ccx - bw / 2, by, bw, 4, PanelHi);
@@ -289,7 +289,7 @@ public static class RoomArt
         for (int i = 0; i < 70; i++)
         {
             Color c = new Color(0, 0, 0) * ((1f - i / 70f) * 0.42f);
-            rect(0, 479 - i, W, 1, c); rect(0, i, W, 1, c * 0.7f); rect(i, 0, 1, H, c); rect(799 - i, 0, 1, H, c);
+            rect(0, H - 1 - i, W, 1, c); rect(0, i, W, 1, c * 0.7f); rect(i, 0, 1, H, c); rect(W - 1 - i, 0, 1, H, c);
         }
     }
 
