@@ -1468,7 +1468,7 @@ public class CockpitScene
             // Home again: the tank is refilled.
             _drifting = false;
             _restTimer = 0f;
-            _player.Fuel = 1000f;
+            _player.Fuel = Player.TankMax;
             _vel = Vector3.Zero;
             return;
         }
@@ -2108,7 +2108,7 @@ public class CockpitScene
     private void StartRefuel()
     {
         if (_fuelDrainRemaining > 0f) return;
-        float need = MathF.Min(1000f - _player.Fuel, _player.Mercury);
+        float need = MathF.Min(Player.TankMax - _player.Fuel, _player.Mercury);
         if (need <= 0f) { DashFlash(_player.Mercury <= 0f ? "NO MERCURY" : "TANK FULL"); return; }
         _fuelDrainRemaining = need;
         _fuelDrainRate = need / FuelDrainDuration;
@@ -2121,7 +2121,7 @@ public class CockpitScene
             _fuelLidOpen = MathF.Min(1f, _fuelLidOpen + FuelLidSpeed * dt);
             float want = MathF.Min(_fuelDrainRate * dt, _fuelDrainRemaining);
             want = MathF.Min(want, _player.Mercury);
-            want = MathF.Min(want, 1000f - _player.Fuel);
+            want = MathF.Min(want, Player.TankMax - _player.Fuel);
             if (want > 0f)
             {
                 _player.Mercury -= want;

@@ -2,7 +2,7 @@ namespace Scroller;
 
 /// <summary>
 /// Every item the game knows. Trade.BaseAll's order comes first (the catalogue order inventories list
-/// in), then the prize pools, then the rest. Scrap and Alloy stay side by side: Trade.IsScape reads
+/// in), then the prize pools, then the rest. Scrap and Alloy stay side by side: Trade.IsScrape reads
 /// the range between them. Saves write goods by name, so the order may grow.
 /// </summary>
 public enum Good

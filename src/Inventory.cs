@@ -43,15 +43,10 @@ public class Inventory
     { Capacity = capacity; Positional = positional; }
 
     /// <summary>
-    /// Starting cash for a FRESH run — derived, NOT hard-gated (a hard floor birthed the 150-Hg dead stick
-    /// into the debtor tavern). <paramref name="runsCompleted"/> = BonusProgress's 3-flag fold (Mamba down /
-    /// tank open / reactor open ⇒ 0..3): 1200 − 300·n. ⇒ NEW: 1200 (≈half a truss ≈ one reactor upgrade)
-    /// · after First Steps: 900 (a coasting shuttle — Managed/Gun/Spaced-out) · after many: 600 (mine ~3
-    /// ticks, can't carry one back — the small wall: mine more / fight more / shuttle). So "many runs"
-    /// can exit the small wall but can't dodge the mercury loop into it.
-    /// HYGIENE: migrates when the starter ROSTER changes; a first-death fresh run is the planned telling test.
+    /// Starting cash for a fresh run: 1200, less 300 for each of <paramref name="runsCompleted"/>
+    /// (0..3), never below zero.
     /// </summary>
-    public static int StartingCashFor(int runsCompleted) => System.Math.Max(0, 1200 - 300 * runsCompleted);
+    public static int StartingCashFor(int runsCompleted) => Math.Max(0, 1200 - 300 * runsCompleted);
 
     private readonly List<Slot> _slots = new List<Slot>();
     public IReadOnlyList<Slot> Slots => _slots;
@@ -294,9 +289,9 @@ public class Inventory
         }
     }
 
-    public IEnumerable<(Good Good, int Count)> ScapeItems()
+    public IEnumerable<(Good Good, int Count)> ScrapeItems()
     {
-        foreach (var g in Trade.Scapes)
+        foreach (var g in Trade.Scrapes)
         {
             int n = Count(g);
             if (n > 0) yield return (g, n);

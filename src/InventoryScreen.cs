@@ -391,24 +391,24 @@ public class InventoryScreen
                 return;
             }
 
-            bool mergeSome = srcIdx == dstIdx;
+            bool samePanel = srcIdx == dstIdx;
             var existing = dst.Inv.SlotAt(hovered);
 
             if (existing == null)
             {
-                if (mergeSome && hovered == _dragSlot) return; // back where it started
+                if (samePanel && hovered == _dragSlot) return; // back where it started
                 int n = Math.Min(drag, Trade.StackCap(g));
                 if (RemoveFromSource(src, g, n)) { dst.Inv.TryPlaceAt(g, n, hovered); _player.Save(); }
             }
             else if (existing.Good == g)
             {
-                if (mergeSome && hovered == _dragSlot) return; // dropped back on its own source cell
+                if (samePanel && hovered == _dragSlot) return; // dropped back on its own source cell
                 int room = Trade.StackCap(g) - existing.Count;
                 if (room <= 0) { Flash("STACK FULL"); return; }
                 int n = Math.Min(drag, room);
                 if (RemoveFromSource(src, g, n)) { dst.Inv.TryPlaceAt(g, n, hovered); _player.Save(); }
             }
-            else if (!mergeSome && src.Inv != null && src.Accepts != null && src.Accepts(existing.Good))
+            else if (!samePanel && src.Inv != null && src.Accepts != null && src.Accepts(existing.Good))
             {
                 if (UnequipOverflowsPack(g)) { Flash("PACK FULL - FREE A SLOT FIRST"); return; }
                 // Occupied by a different good: swap - the dragged stack takes the cell and the
@@ -673,9 +673,8 @@ public class InventoryScreen
         {
             // Posting panel (OnPost set) and empty hint differ: "drag a good" vs "no listings".
             bool posting = p.OnPost != null;
-            int textScale0 = Math.Max(1, p.TextScale);
-            Fonts.Draw(sb, posting ? "DRAG A GOOD" : "NO LISTINGS", p.Area.X + 12, p.Area.Y + p.Area.Height / 2 - 14, textScale0, Dim);
-            Fonts.Draw(sb, posting ? "HERE TO POST" : "FOR THIS GOOD", p.Area.X + 12, p.Area.Y + p.Area.Height / 2, textScale0, Dim);
+            Fonts.Draw(sb, posting ? "DRAG A GOOD" : "NO LISTINGS", p.Area.X + 12, p.Area.Y + p.Area.Height / 2 - 14, textScale, Dim);
+            Fonts.Draw(sb, posting ? "HERE TO POST" : "FOR THIS GOOD", p.Area.X + 12, p.Area.Y + p.Area.Height / 2, textScale, Dim);
         }
     }
 

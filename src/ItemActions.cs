@@ -29,8 +29,8 @@ public static class ItemActions
     /// </summary>
     public static bool CanConsume(Good g, ShipResources res) => g switch
     {
-        Good.Water => res.Water < 8,
-        Good.Food  => res.Food  < 14,
+        Good.Water => res.Water < ShipResources.WaterFull,
+        Good.Food  => res.Food  < ShipResources.FoodFull,
         _ => false,
     };
 

@@ -412,7 +412,7 @@ public class MerchantScene
         _hot.Clear();
         string hgTxt = $"Hg {(int)System.MathF.Floor(_player.Mercury)}";
         Fonts.Draw(sb, hgTxt, W - Fonts.Width(hgTxt, 2) - 12, 8, 2, Gold);
-        string fuelTxt = $"FUEL {(int)System.MathF.Ceiling(_player.Fuel)}/{1000}";
+        string fuelTxt = $"FUEL {(int)System.MathF.Ceiling(_player.Fuel)}/{Player.TankMax}";
         Fonts.Draw(sb, fuelTxt, W - Fonts.Width(fuelTxt, 1) - 12, 28, 1, InkDim);
         Fonts.Draw(sb, "THE CALRACHUS CANTINA", 20, 12, 2, Gold);
         if (_noteT > 0) Fonts.Draw(sb, _note, 20, 30, 1, Gold);
@@ -786,12 +786,11 @@ public class MerchantScene
             Center(sb, "BUILD IT", btn.X + btn.Width / 2, btn.Y + 8, 2, readyAll ? Color.White : InkDim);
             if (readyAll)
             {
-                var recipeLocal = recipe;
                 _hot.Add((btn, () =>
                 {
                     // Builds from the storage shed's contents.
-                    if (Crafting.Build(recipeLocal, _player.CoreWarehouse))
-                    { _player.Save(); Flash("BUILT " + Trade.Label(recipeLocal.Output) + (recipeLocal.OutputCount > 1 ? " x" + recipeLocal.OutputCount : "")); }
+                    if (Crafting.Build(recipe, _player.CoreWarehouse))
+                    { _player.Save(); Flash("BUILT " + Trade.Label(recipe.Output) + (recipe.OutputCount > 1 ? " x" + recipe.OutputCount : "")); }
                 }));
             }
         }

@@ -6,7 +6,7 @@ namespace Scroller;
 public static class Trade
 {
     public static readonly Good[] Goods = { Good.Water, Good.Grain, Good.Ore, Good.Cloth, Good.Spice, Good.Relic };
-    public static readonly Good[] Scapes = { Good.Scrap, Good.Alloy };
+    public static readonly Good[] Scrapes = { Good.Scrap, Good.Alloy };
 
     // Goods the market (auction block) may handle: every ordinary trade good, every scrape,
     // plus ALUMINUM, LURKER BLOOD, DIRT, FOOD, PLANT, PLASTIC SCRAP, BATTERY, FLASHLIGHT, WAX, LAMP, COPPER, SULFUR, OOZE, COAL, INDRIUM, BURNING DOWN, EMBERFANG VENOM.
@@ -210,7 +210,7 @@ public static class Trade
     public static IEnumerable<Good> PlanetCoreGoods => PlanetCores.Values;
     private static readonly Dictionary<string, Good> PlanetCores = new Dictionary<string, Good>(StringComparer.OrdinalIgnoreCase) { ["BEACON"] = Good.BeaconCore, };
     public static Good? PlanetCore(string? planet) => planet != null && PlanetCores.TryGetValue(planet, out var g) ? g : null;
-    public static bool IsScape(Good g) => g >= Good.Scrap && g <= Good.Alloy;
+    public static bool IsScrape(Good g) => g >= Good.Scrap && g <= Good.Alloy;
 
     // Per-planet prize tables; an unknown planet falls back to the BEACON pool.
     private static readonly Dictionary<string, Good[]> PlanetPrizeTables =

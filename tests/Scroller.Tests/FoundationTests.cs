@@ -50,6 +50,6 @@ public class FoundationTests
     {
         Assert.Equal(new PlanetProfile("BEACON", Biome.Lush).Seed, new PlanetProfile("BEACON", Biome.Barren).Seed);
         Assert.NotEqual(new PlanetProfile("BEACON", Biome.Lush).Seed, new PlanetProfile("EMBER", Biome.Lush).Seed);
-        Assert.True(Trade.IsScape(Good.Scrap) && Trade.IsScape(Good.Alloy) && !Trade.IsScape(Good.Mercury));
+        Assert.True(Trade.IsScrape(Good.Scrap) && Trade.IsScrape(Good.Alloy) && !Trade.IsScrape(Good.Mercury));
     }
 }
