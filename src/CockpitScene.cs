@@ -172,7 +172,7 @@ public class CockpitScene
     private static readonly string VoyagePath = Path.Combine(AppContext.BaseDirectory, "voyage.sav");
     private static readonly string ShipPath = Path.Combine(AppContext.BaseDirectory, "ship.sav");
 
-    private static readonly Dictionary<string, string> MockDescriptions = new()
+    private static readonly Dictionary<string, string> PlanetDescriptions = new()
     {
         ["CORE"] = "The golden heart of the galaxy. Every coordinate is measured from this ancient star, so navigators simply call it home.",
         ["VERDANT"] = "A green, breathing world wrapped in old forest and warm rain. The first living planet anyone charted this far out.",
@@ -181,7 +181,7 @@ public class CockpitScene
         ["BEACON"] = "A quiet green moon a short hop from the core - the first stop most new pilots ever dare to make.",
     };
 
-    private static readonly Dictionary<string, string> MockNotes = new()
+    private static readonly Dictionary<string, string> PlanetNotes = new()
     {
         ["CORE"] = "Refuelled here. Gravity is fierce - keep the brake ready on approach.",
         ["VERDANT"] = "Fresh water in the northern valley. Good place to set down.",
@@ -951,7 +951,7 @@ public class CockpitScene
         bool JP(Keys k) => kb.IsKeyDown(k) && prev.IsKeyUp(k);
         if (JP(Keys.Tab) || JP(Keys.Down)) _navActive = (_navActive + 1) % 3;
         if (JP(Keys.Up)) _navActive = (_navActive + 2) % 3;
-        for (int d = 0; d < NavMaxDigits; d++)
+        for (int d = 0; d <= 9; d++)
             if (JP(Keys.D0 + d) || JP(Keys.NumPad0 + d)) AppendNavDigit(d);
         if (JP(Keys.OemMinus) || JP(Keys.Subtract)) ToggleNavSign();
         if (JP(Keys.Back)) NavBackspace();
@@ -1024,8 +1024,8 @@ public class CockpitScene
         (_navPlanet, _navDest) = Gravity.ResolveDestination(_pos, _navDest, _bodies);
         _origin = _pos;
         var leg = _navDest - _origin;
-        float vRel = leg.Length();
-        var vMid = vRel > 1e-3f ? leg / vRel * MaxSpeed : Vector3.Zero;
+        float legLength = leg.Length();
+        var vMid = legLength > 1e-3f ? leg / legLength * MaxSpeed : Vector3.Zero;
         _boostDur = (vMid - _vel).Length() / ThrustAccel; // time full thrust needs to reach cruise
         _brakeDur = MaxSpeed / ThrustAccel;
         float needed = (_boostDur + _brakeDur) * FuelBurnRate;
@@ -1322,8 +1322,8 @@ public class CockpitScene
             string? desc = null, note = null;
             if (known)
             {
-                MockDescriptions.TryGetValue(e.Name, out desc);
-                MockNotes.TryGetValue(e.Name, out note);
+                PlanetDescriptions.TryGetValue(e.Name, out desc);
+                PlanetNotes.TryGetValue(e.Name, out note);
             }
             pages.Add(new PlanetPage {
                 TrueName = e.Name,
@@ -1861,7 +1861,7 @@ public class CockpitScene
         }
         _critSel = Math.Clamp(_critSel, 0, critters.Count - 1);
         var m = critters[_critSel];
-        int px = 90 + 155, bodyL = ax + 22;
+        int px = BookX + 155, bodyL = ax + 22;
         int wrapL = (ax - 22 - 108) / 8;
         if (_critterPortraits.TryGetValue(m.Key, out var img) && img != null)
         {
@@ -1905,7 +1905,7 @@ public class CockpitScene
         }
         sel = Math.Clamp(sel, 0, entries.Count - 1);
         var g = entries[sel];
-        int left = 90 + 155, bodyL = ax + 22;
+        int left = BookX + 155, bodyL = ax + 22;
         int wrapL = (ax - 22 - 108) / 4;
         var icon = ItemIcons.Get(g);
         if (icon != null) sb.Draw(icon, new Rectangle(left - 24, 58, 48, 48), Color.White);
@@ -1938,7 +1938,7 @@ public class CockpitScene
     /// <summary>Notebook spreads: NotebookPerSide notes on each page, 12 per
     /// spread.</summary>
     private int NotebookPageCount() =>
-        Math.Max(1, (_player.Notes.Count + 12 - 1) / 12);
+        Math.Max(1, (_player.Notes.Count + NotebookPerSide * 2 - 1) / (NotebookPerSide * 2));
 
     private void DrawNotebook(SpriteBatch sb)
     {
@@ -2017,7 +2017,7 @@ public class CockpitScene
 
     private void DrawCanopy(SpriteBatch sb)
     {
-        int TopDash = (int)DashTop;
+        int top = (int)DashTop;
 
         // Canopy rails angle from the dash corners up to a vertex above the
         // reticle; the dashboard drawn afterwards masks their lower ends.
@@ -2025,12 +2025,12 @@ public class CockpitScene
         Line(sb, new Vector2(800, DashTop), new Vector2(ViewCx, -4), 14f, Hull);
         Line(sb, new Vector2(8, DashTop), new Vector2(ViewCx, 3), 2f, HullEdge);
         Line(sb, new Vector2(792, DashTop), new Vector2(ViewCx, 3), 2f, HullEdge);
-        Rect(sb, 395, 200, 10, TopDash - 200, Hull);                   // pane bar
-        Rect(sb, 395, 200, 2, TopDash - 200, HullEdge);
-        Rect(sb, 0, 0, 12, TopDash, Hull);                         // side window frames
-        Rect(sb, 12, 0, 2, TopDash, HullEdge);
-        Rect(sb, 788, 0, 12, TopDash, Hull);
-        Rect(sb, 786, 0, 2, TopDash, HullEdge);
+        Rect(sb, 395, 200, 10, top - 200, Hull);                   // pane bar
+        Rect(sb, 395, 200, 2, top - 200, HullEdge);
+        Rect(sb, 0, 0, 12, top, Hull);                         // side window frames
+        Rect(sb, 12, 0, 2, top, HullEdge);
+        Rect(sb, 788, 0, 12, top, Hull);
+        Rect(sb, 786, 0, 2, top, HullEdge);
     }
 
     /// <summary>Red halo around the dashboard edges that strengthens as the
@@ -2192,9 +2192,9 @@ public class CockpitScene
     private void DrawLifeSupport(SpriteBatch sb, int x, int y)
     {
         var r = _player.Resources;
-        float foodFrac = (float)(r.Food / 14.0);
-        float waterFrac = (float)(r.Water / 8.0);
-        float energyFrac = (float)(r.Energy / 100.0);
+        float foodFrac = (float)(r.Food / ShipResources.FoodFull);
+        float waterFrac = (float)(r.Water / ShipResources.WaterFull);
+        float energyFrac = (float)(r.Energy / ShipResources.EnergyFull);
         DrawGauge(sb, x, y, 18, 36, 5, "FOOD", foodFrac, foodFrac < 0.2f ? Alert : new Color(120, 200, 120));
         DrawGauge(sb, x, y + 11, 18, 36, 5, "H2O", waterFrac, waterFrac < 0.2f ? Alert : new Color(90, 150, 235));
         DrawGauge(sb, x, y + 22, 18, 36, 5, "PWR", energyFrac, new Color(90, 200, 210));
