@@ -380,7 +380,7 @@ public static class Collision
         /// <summary>Whether this is the level's ceiling.</summary>
         public readonly bool Ceiling;
 
-        /// <summary>Step height of this surface; zero for surfaces that aren't steps.</summary>
+        /// <summary>How far this surface moved along X this frame (a moving platform's step); zero when still.</summary>
         public readonly float StepX;
 
         /// <summary>The heightfield this surface wraps, if any.</summary>

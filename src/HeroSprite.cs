@@ -41,7 +41,6 @@ public class HeroSprite
 
     public HeroSprite(GraphicsDevice gd)
     {
-        var B = new { gd };
         // 16 wide x 32 high.
         var blank12 = Blank(12);   // legs zone, standing
         var blank20 = Blank(20);   // upper zone, legs frames
@@ -111,7 +110,7 @@ public class HeroSprite
         };
 
         // Upper frames sit on top of the blank legs zone.
-        Texture2D Upper(string[] pose) => Bake(B.gd, Concat(pose, blank12), Palette);
+        Texture2D Upper(string[] pose) => Bake(gd, Concat(pose, blank12), Palette);
 
         _upperR[AimPose.Level] = Upper(level);
         _upperR[AimPose.Up] = Upper(up);
@@ -125,11 +124,11 @@ public class HeroSprite
         _upperL[AimPose.DownDiag] = Upper(Mirror(downDiag));
 
         // Single merged crouch per facing — facing is a sprite FLIP, never gun redraw.
-        _crouchR = Bake(B.gd, crouch, Palette);
-        _crouchL = Bake(B.gd, Mirror(crouch), Palette);
+        _crouchR = Bake(gd, crouch, Palette);
+        _crouchL = Bake(gd, Mirror(crouch), Palette);
 
         // Crouch animation object unused (draw is fully custom).
-        var crouchAnim = new Animation(new[] { Bake(B.gd, Concat(blank20, Blank(12)), Palette) }, 1f);
+        var crouchAnim = new Animation(new[] { Bake(gd, Concat(blank20, Blank(12)), Palette) }, 1f);
 
         // Legs frames: 12 rows under the blank upper zone.
         var idle = Concat(blank20, new[]
@@ -176,14 +175,14 @@ public class HeroSprite
             "KKKK........KKKK", "KKK..........KKL", "KKKK........KKKK", "DDD..........DDD",
         });
 
-        _legsR[State.Idle] = new Animation(new[] { Bake(B.gd, idle, Palette) }, 1f);
-        _legsL[State.Idle] = new Animation(new[] { Bake(B.gd, Mirror(idle), Palette) }, 1f);
-        _legsR[State.Run] = new Animation(new[] { Bake(B.gd, frame1, Palette), Bake(B.gd, frame2, Palette), Bake(B.gd, frame3, Palette), Bake(B.gd, frame4, Palette) }, 0.11f);
-        _legsL[State.Run] = new Animation(new[] { Bake(B.gd, Mirror(frame1), Palette), Bake(B.gd, Mirror(frame2), Palette), Bake(B.gd, Mirror(frame3), Palette), Bake(B.gd, Mirror(frame4), Palette) }, 0.11f);
-        _legsR[State.Jump] = new Animation(new[] { Bake(B.gd, jump, Palette) }, 1f);
-        _legsL[State.Jump] = new Animation(new[] { Bake(B.gd, Mirror(jump), Palette) }, 1f);
-        _legsR[State.Fall] = new Animation(new[] { Bake(B.gd, fall, Palette) }, 1f);
-        _legsL[State.Fall] = new Animation(new[] { Bake(B.gd, Mirror(fall), Palette) }, 1f);
+        _legsR[State.Idle] = new Animation(new[] { Bake(gd, idle, Palette) }, 1f);
+        _legsL[State.Idle] = new Animation(new[] { Bake(gd, Mirror(idle), Palette) }, 1f);
+        _legsR[State.Run] = new Animation(new[] { Bake(gd, frame1, Palette), Bake(gd, frame2, Palette), Bake(gd, frame3, Palette), Bake(gd, frame4, Palette) }, 0.11f);
+        _legsL[State.Run] = new Animation(new[] { Bake(gd, Mirror(frame1), Palette), Bake(gd, Mirror(frame2), Palette), Bake(gd, Mirror(frame3), Palette), Bake(gd, Mirror(frame4), Palette) }, 0.11f);
+        _legsR[State.Jump] = new Animation(new[] { Bake(gd, jump, Palette) }, 1f);
+        _legsL[State.Jump] = new Animation(new[] { Bake(gd, Mirror(jump), Palette) }, 1f);
+        _legsR[State.Fall] = new Animation(new[] { Bake(gd, fall, Palette) }, 1f);
+        _legsL[State.Fall] = new Animation(new[] { Bake(gd, Mirror(fall), Palette) }, 1f);
         _legsR[State.Crouch] = crouchAnim;
         _legsL[State.Crouch] = crouchAnim;
 
