@@ -536,10 +536,7 @@ public partial class Game1 : Game
         Biome devShmupBiome = Biome.Barren;
         if (DevOptions.SurfacePlanet != null)
         {
-            var dev = DevLaunchTarget();
-            string dp = dev.planet;
-            Biome db = dev.biome;
-            int? droom = dev.room;
+            var (dp, db, droom) = DevLaunchTarget();
             if (string.Equals(dp, "CORE", StringComparison.OrdinalIgnoreCase))
                 devMerchant = true;   // the CORE base
             else if (db == Biome.Ocean)
@@ -3860,13 +3857,13 @@ public partial class Game1 : Game
         float bottom = rect.Bottom;
         float bandTop = bottom - 10f;                                          // the tongue's band
 
-        void Spike(float w, float halfW, float height, Color col)
+        void Spike(float x, float halfW, float height, Color col)
         {
             for (int y = 0, n = (int)MathF.Max(1, height); y < n; y++)
             {
                 float t = (float)y / n;
-                float ax = 2 * halfW * (1 - t), ay = facing * 2 * t;
-                new RectF(w + ay - ax / 2, bandTop - y, ax, 1.6f).Draw(_spriteBatch, _pixel, col);
+                float rowW = 2 * halfW * (1 - t), lean = facing * 2 * t;
+                new RectF(x + lean - rowW / 2, bandTop - y, rowW, 1.6f).Draw(_spriteBatch, _pixel, col);
             }
         }
 
@@ -3883,10 +3880,10 @@ public partial class Game1 : Game
         // Three flame spikes, each with a brighter core.
         foreach (var a in new[] { (8f, 5f, 20f, 0f), (0f, 5.2f, 14f, 1.7f), (-8f, 4.6f, 11f, 3.1f) })
         {
-            float w = cx + a.Item1 * facing;
+            float x = cx + a.Item1 * facing;
             float ih = a.Item3 * (0.82f + 0.18f * MathF.Sin(_clock * 9f + a.Item4));
-            Spike(w, a.Item2, ih, ember);
-            Spike(w, a.Item2 * 0.55f, ih * 0.7f, core);
+            Spike(x, a.Item2, ih, ember);
+            Spike(x, a.Item2 * 0.55f, ih * 0.7f, core);
         }
 
         // The tongue band, dark to bright.
